@@ -1,0 +1,32 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using DRANOVAN.XNA.Drawing;
+
+namespace DRANOVAN.XNA.Games.AvatarPaintBall
+{
+    public class Ground : ModelEntity
+    {
+        public Ground(Model model)
+            : base(model)
+        {
+            
+        }
+
+        public override void Draw(GraphicsDevice device, GameTime gameTime, Matrix view, Matrix projection)
+        {
+            RenderState r = device.RenderState;
+            device.SamplerStates[0].AddressU = TextureAddressMode.Mirror;
+            device.SamplerStates[0].AddressV = TextureAddressMode.Mirror;
+            device.SamplerStates[0].MagFilter = TextureFilter.Anisotropic;
+            device.SamplerStates[0].MinFilter = TextureFilter.Anisotropic;
+            device.SamplerStates[0].MipFilter = TextureFilter.Linear;
+            device.RenderState.AlphaFunction = CompareFunction.Greater;
+            device.RenderState.ReferenceAlpha = 200;
+            device.RenderState.AlphaBlendEnable = false;
+            device.RenderState.AlphaTestEnable = true;
+
+            base.Draw(device, gameTime, view, projection);
+            device.RenderState.AlphaBlendEnable = true;
+        }
+    }
+}

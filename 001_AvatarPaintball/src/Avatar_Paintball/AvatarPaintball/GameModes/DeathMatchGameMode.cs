@@ -1,0 +1,44 @@
+namespace DRANOVAN.XNA.Games.AvatarPaintBall.GameModes
+{
+    using DRANOVAN.XNA.Net;
+    using Microsoft.Xna.Framework;
+
+    public class DeathMatchGameMode : GameMode
+    {
+        public override void EndGame()
+        {
+            base.EndGame();
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            base.Update(gameTime);
+        }
+
+        public override void Reset()
+        {
+            base.Reset();
+        }
+
+        public override void ScoreHit(PlayerEntity shooter, PlayerEntity playHit)
+        {
+            shooter.Stats.Kills++;
+            if (shooter.Gun.GunType == Gun.GunTypes.ArchGun)
+                shooter.AddPoints(20);
+            else
+                shooter.AddPoints(10);
+
+            base.ScoreHit(shooter, playHit);
+        }
+
+        public override bool GameComplete
+        {
+            get { return this.TimeElasped > GameLength; }
+        }
+
+        public override bool IsTimed
+        {
+            get { return true; }
+        }
+    }
+}

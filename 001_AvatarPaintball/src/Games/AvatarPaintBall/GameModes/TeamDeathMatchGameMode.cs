@@ -1,0 +1,6 @@
+namespace DRANOVAN.XNA.Games.AvatarPaintBall.GameModes
+{
+    public abstract class TeamDeathMatchGameMode : GameMode
+    {
+    }
+}
