@@ -1,0 +1,23 @@
+// Stand-in for the XNA Framework 3.1 content pipeline (Windows / Xbox 360 only), written for this project from its callers.
+using System;
+
+namespace Microsoft.Xna.Framework.Content
+{
+    /// <summary>
+    /// Marks a field or property (public or not) the XML content reader sets.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
+    public sealed class ContentSerializerAttribute : Attribute
+    {
+        public string ElementName { get; set; }
+        public bool Optional { get; set; }
+    }
+
+    /// <summary>
+    /// Marks a public field or property the XML content reader leaves alone.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
+    public sealed class ContentSerializerIgnoreAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for the XNA Framework 3.1 game loop (Windows / Xbox 360 only), written for this project from its callers.
+using System;
+
+namespace Microsoft.Xna.Framework
+{
+    /// <summary>
+    /// Frames run at a fixed 1/60 s, so real time and game time are the same.
+    /// </summary>
+    public class GameTime
+    {
+        public TimeSpan ElapsedGameTime { get; internal set; }
+        public TimeSpan TotalGameTime { get; internal set; }
+        public TimeSpan ElapsedRealTime { get { return ElapsedGameTime; } }
+        public TimeSpan TotalRealTime { get { return TotalGameTime; } }
+    }
+}

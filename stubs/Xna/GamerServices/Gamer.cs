@@ -1,0 +1,195 @@
+// Stand-in for the XNA Framework 3.1 gamer services (Xbox LIVE profiles, Windows / Xbox 360 only),
+// written for this project from its callers.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Microsoft.Xna.Framework.GamerServices
+{
+    public abstract class Gamer
+    {
+        private static readonly List<SignedInGamer> _signedIn = new List<SignedInGamer>();
+        private static readonly SignedInGamerCollection _signedInGamers = new SignedInGamerCollection(_signedIn);
+
+        private readonly string _gamertag;
+        private GamerProfile _profile;
+
+        internal Gamer(string gamertag)
+        {
+            _gamertag = gamertag;
+        }
+
+        public string Gamertag
+        {
+            get { return _gamertag; }
+        }
+
+        public static SignedInGamerCollection SignedInGamers
+        {
+            get { return _signedInGamers; }
+        }
+
+        internal static List<SignedInGamer> SignedInList
+        {
+            get { return _signedIn; }
+        }
+
+        public IAsyncResult BeginGetProfile(AsyncCallback callback, object asyncState)
+        {
+            if (_profile == null)
+            {
+                _profile = new GamerProfile();
+            }
+            return GamerAsyncResult.Completed(_profile, callback, asyncState);
+        }
+
+        public GamerProfile EndGetProfile(IAsyncResult result)
+        {
+            return (GamerProfile)((GamerAsyncResult)result).End();
+        }
+    }
+
+    public sealed class SignedInGamer : Gamer
+    {
+        private static SignedInGamer _local;
+
+        private readonly GamerPrivileges _privileges = new GamerPrivileges();
+        private readonly GamerPresence _presence = new GamerPresence();
+
+        private SignedInGamer(string gamertag)
+            : base(gamertag)
+        {
+        }
+
+        /// <summary>The machine's one local profile, the same object for the whole run.</summary>
+        internal static SignedInGamer Local
+        {
+            get
+            {
+                if (_local == null)
+                {
+                    _local = new SignedInGamer(Environment.UserName);
+                }
+                return _local;
+            }
+        }
+
+        public PlayerIndex PlayerIndex
+        {
+            get { return PlayerIndex.One; }
+        }
+
+        public bool IsGuest
+        {
+            get { return false; }
+        }
+
+        public GamerPrivileges Privileges
+        {
+            get { return _privileges; }
+        }
+
+        public GamerPresence Presence
+        {
+            get { return _presence; }
+        }
+
+        // The profile never signs out while the program runs.
+        public static event EventHandler<SignedOutEventArgs> SignedOut
+        {
+            add { }
+            remove { }
+        }
+    }
+
+    public class GamerCollection<T> : ReadOnlyCollection<T> where T : Gamer
+    {
+        internal GamerCollection(IList<T> list)
+            : base(list)
+        {
+        }
+    }
+
+    public class SignedInGamerCollection : GamerCollection<SignedInGamer>
+    {
+        internal SignedInGamerCollection(IList<SignedInGamer> list)
+            : base(list)
+        {
+        }
+
+        public SignedInGamer this[PlayerIndex index]
+        {
+            get
+            {
+                foreach (SignedInGamer gamer in this)
+                {
+                    if (gamer.PlayerIndex == index)
+                    {
+                        return gamer;
+                    }
+                }
+                return null;
+            }
+        }
+    }
+
+    public sealed class GamerPrivileges
+    {
+        internal GamerPrivileges()
+        {
+        }
+
+        public bool AllowOnlineSessions
+        {
+            get { return true; }
+        }
+    }
+
+    public enum GamerPresenceMode
+    {
+        None,
+        ChallengeMode,
+    }
+
+    public sealed class GamerPresence
+    {
+        internal GamerPresence()
+        {
+        }
+
+        public GamerPresenceMode PresenceMode { get; set; }
+    }
+
+    public sealed class GamerProfile
+    {
+        private readonly Texture2D _gamerPicture = new Texture2D("GamerPicture", 64, 64);
+
+        internal GamerProfile()
+        {
+        }
+
+        public Texture2D GamerPicture
+        {
+            get { return _gamerPicture; }
+        }
+    }
+
+    public class SignedOutEventArgs : EventArgs
+    {
+        internal SignedOutEventArgs(SignedInGamer gamer)
+        {
+            Gamer = gamer;
+        }
+
+        public SignedInGamer Gamer { get; private set; }
+    }
+
+    public class GamerPrivilegeException : Exception
+    {
+        internal GamerPrivilegeException(string message)
+            : base(message)
+        {
+        }
+    }
+}
