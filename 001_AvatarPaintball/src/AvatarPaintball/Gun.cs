@@ -223,7 +223,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                 
 
                 int seed = AvatarPaintballGame.Instance._rand.Next();
-                Network.Messages.ShootMessage.Send(Owner.Gamer, seed, numShots);
+                Network.Messages.ShootMessage.Send((Microsoft.Xna.Framework.Net.LocalNetworkGamer)Owner.Gamer, seed, numShots);
 
                 _timeToNextShot = FireRate;
             }

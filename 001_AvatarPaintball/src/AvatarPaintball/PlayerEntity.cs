@@ -259,7 +259,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                     this.CurrentAnimations.Clear();
                     this.CurrentAnimations.Add(AnimationID.Stand);
 
-                    this.CurrentAnimations.Add(AnimationID.Torso);
+                    this.CurrentAnimations.Add(AnimationID.HoldGun);
                 }
                 _isMoveing = false;
                 return;
@@ -300,20 +300,20 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                     float scaler = (walkAmountMag - 0.1f) / 0.4f;
                     if (walkAmount < 0)
                     {
-                        if (!CurrentAnimations.Contains(AnimationID.WalkStrafeRight))
+                        if (!CurrentAnimations.Contains(AnimationID.WalkingBackwards))
                         {
                             this.CurrentAnimations.Clear();
-                            this.CurrentAnimations.Add(AnimationID.WalkStrafeRight);
-                            this.CurrentAnimations.Add(AnimationID.Torso);
+                            this.CurrentAnimations.Add(AnimationID.WalkingBackwards);
+                            this.CurrentAnimations.Add(AnimationID.HoldGun);
                         }
                     }
                     else
                     {
-                        if (!CurrentAnimations.Contains(AnimationID.Walk))
+                        if (!CurrentAnimations.Contains(AnimationID.Walking))
                         {
                             this.CurrentAnimations.Clear();
-                            this.CurrentAnimations.Add(AnimationID.Walk);
-                            this.CurrentAnimations.Add(AnimationID.Torso);
+                            this.CurrentAnimations.Add(AnimationID.Walking);
+                            this.CurrentAnimations.Add(AnimationID.HoldGun);
                         }
                     }
                     this.AnimationSpeed = scaler;
@@ -323,21 +323,21 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                     float scaler = 0.8f + (walkAmountMag - 0.8f);
                     if (walkAmount < 0)
                     {
-                        if (!CurrentAnimations.Contains(AnimationID.RunStrafeRight))
+                        if (!CurrentAnimations.Contains(AnimationID.RunningBackwards))
                         {
                             this.CurrentAnimations.Clear();
-                            this.CurrentAnimations.Add(AnimationID.RunStrafeRight);
-                            this.CurrentAnimations.Add(AnimationID.Torso);
+                            this.CurrentAnimations.Add(AnimationID.RunningBackwards);
+                            this.CurrentAnimations.Add(AnimationID.HoldGun);
                         }
                     }
                     else
                     {
                         this.LocalVelocity = new Vector3(strafeAmount * (0.947f), 0f, -scaler * (forwardSpeed));
-                        if (!CurrentAnimations.Contains(AnimationID.Run))
+                        if (!CurrentAnimations.Contains(AnimationID.Running))
                         {
                             this.CurrentAnimations.Clear();
-                            this.CurrentAnimations.Add(AnimationID.Run);
-                            this.CurrentAnimations.Add(AnimationID.Torso);
+                            this.CurrentAnimations.Add(AnimationID.Running);
+                            this.CurrentAnimations.Add(AnimationID.HoldGun);
                         }
                     }
                     this.AnimationSpeed = scaler;
@@ -349,20 +349,20 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                 {
                     if (moveMag > 0.8f)
                     {
-                        if (!CurrentAnimations.Contains(AnimationID.Run))
+                        if (!CurrentAnimations.Contains(AnimationID.Running))
                         {
                             this.CurrentAnimations.Clear();
-                            this.CurrentAnimations.Add(AnimationID.Run);
-                            this.CurrentAnimations.Add(AnimationID.Torso);
+                            this.CurrentAnimations.Add(AnimationID.Running);
+                            this.CurrentAnimations.Add(AnimationID.HoldGun);
                         }
                     }
                     else
                     {
-                        if (!CurrentAnimations.Contains(AnimationID.Walk))
+                        if (!CurrentAnimations.Contains(AnimationID.Walking))
                         {
                             this.CurrentAnimations.Clear();
-                            this.CurrentAnimations.Add(AnimationID.Walk);
-                            this.CurrentAnimations.Add(AnimationID.Torso);
+                            this.CurrentAnimations.Add(AnimationID.Walking);
+                            this.CurrentAnimations.Add(AnimationID.HoldGun);
                         }
                     }
                     this.AnimationSpeed = strafeAmountMag;
@@ -739,6 +739,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             if (AccuracyPowerUpTimer <= TimeSpan.Zero)
             {
                 AccuracyPowerUpTimer = TimeSpan.Zero;
+                AccuracyMult = 1;
                 _accuracyIndicator.Visible = false;
                 if (_accuracyCue != null)
                 {
@@ -835,7 +836,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             this.Collider = true;
             this.Collidee = true;
 
-            this.CurrentAnimations.Add(AnimationID.Torso);
+            this.CurrentAnimations.Add(AnimationID.HoldGun);
 
             SetupCameras();
         }

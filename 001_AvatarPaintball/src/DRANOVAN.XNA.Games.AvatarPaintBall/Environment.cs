@@ -198,7 +198,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                                     var p = (Powerups.Powerup)item;
                                     AvatarPaintballGame.Instance._gameUI.ShowScreenMessage(p.UIMessage);
                                 }
-                                ItemConsumedMessage.Send(player.Gamer, item, true);
+                                ItemConsumedMessage.Send((Microsoft.Xna.Framework.Net.LocalNetworkGamer)player.Gamer, item, true);
                             }
                         }
                     }

@@ -29,6 +29,14 @@ namespace DRANOVAN.XNA.Avatars
             Sitting,
             StandToSit,
             GetInBed,
+            Win1,
+            Win2,
+            Win3,
+            Win4,
+            Defeat1,
+            Defeat2,
+            Defeat5,
+            Defeat6,
             Celebrate,
             Clap,
             FemaleAngry,
@@ -83,6 +91,14 @@ namespace DRANOVAN.XNA.Avatars
             animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\Sitting"));
             animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\StandToSit"));
             animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\GetInBed"));
+            animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\Win1"));
+            animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\Win2"));
+            animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\Win3"));
+            animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\Win4"));
+            animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\Defeat1"));
+            animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\Defeat2"));
+            animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\Defeat5"));
+            animDatas.Add(content.Load<CustomAvatarAnimationData>(@"Avatars\Animation\Defeat6"));
             return new AvatarAnimationManager(animDatas);
 
         }
@@ -146,8 +162,8 @@ namespace DRANOVAN.XNA.Avatars
         {
             this._animDatas = animDatas;
 
-            maleQueues = new Queue<AvatarAnimator>[34];
-            femaleQueues = new Queue<AvatarAnimator>[34];
+            maleQueues = new Queue<AvatarAnimator>[Enum.GetValues(typeof(AnimationID)).Length];
+            femaleQueues = new Queue<AvatarAnimator>[Enum.GetValues(typeof(AnimationID)).Length];
 
             // Idle
             femaleQueues[(int)AnimationID.Stand] = maleQueues[(int)AnimationID.Stand]
@@ -348,6 +364,16 @@ namespace DRANOVAN.XNA.Avatars
                     LoadAnimation(AnimationID.GetOutOfBed, true)
                 });
             #endregion
+
+            #region Win/Defeat
+            for (AnimationID id = AnimationID.Win1; id <= AnimationID.Defeat6; id++)
+            {
+                femaleQueues[(int)id] = maleQueues[(int)id]
+                    = new Queue<AvatarAnimator>(new AvatarAnimator[] {
+                    LoadAnimation(id, true)
+                });
+            }
+            #endregion
         }
 
         public AvatarAnimator GetAnimation(AnimationID id, bool male)
@@ -413,6 +439,15 @@ namespace DRANOVAN.XNA.Avatars
                     return new CustomAvatarAnimator(AnimationID.GetInBed, _animDatas[(int)AnimDataIndex.GetInBed], male, false, false);
                 case AnimationID.GetOutOfBed:
                     return new CustomAvatarAnimator(AnimationID.GetOutOfBed, _animDatas[(int)AnimDataIndex.GetInBed], male, false, true);
+                case AnimationID.Win1:
+                case AnimationID.Win2:
+                case AnimationID.Win3:
+                case AnimationID.Win4:
+                case AnimationID.Defeat1:
+                case AnimationID.Defeat2:
+                case AnimationID.Defeat5:
+                case AnimationID.Defeat6:
+                    return new CustomAvatarAnimator(id, _animDatas[(int)AnimDataIndex.Win1 + (id - AnimationID.Win1)], male, false, false);
                 case AnimationID.SitYawn:
                     AvatarAnimator yawn;
                     if (male)

@@ -43,6 +43,15 @@ namespace DRANOVAN.XNA.Avatars
         SitYawn=31,
 
         GetInBed=32,
-        GetOutOfBed=33
+        GetOutOfBed=33,
+
+        Win1=34,
+        Win2=35,
+        Win3=36,
+        Win4=37,
+        Defeat1=38,
+        Defeat2=39,
+        Defeat5=40,
+        Defeat6=41
     }
 }

@@ -8,6 +8,16 @@ namespace Microsoft.Xna.Framework
     /// </summary>
     public class GameTime
     {
+        internal GameTime()
+        {
+        }
+
+        public GameTime(TimeSpan totalRealTime, TimeSpan elapsedRealTime, TimeSpan totalGameTime, TimeSpan elapsedGameTime)
+        {
+            TotalGameTime = totalGameTime;
+            ElapsedGameTime = elapsedGameTime;
+        }
+
         public TimeSpan ElapsedGameTime { get; internal set; }
         public TimeSpan TotalGameTime { get; internal set; }
         public TimeSpan ElapsedRealTime { get { return ElapsedGameTime; } }

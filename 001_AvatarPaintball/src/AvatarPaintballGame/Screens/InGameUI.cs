@@ -236,7 +236,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Screens
                     }
                     else
                     {
-                        GunChangeMessage.Send(_game._player.Gamer, _selectedGun.GunType);
+                        GunChangeMessage.Send((LocalNetworkGamer)_game._player.Gamer, _selectedGun.GunType);
                         _game._player.Gun.SetupGun(_selectedGun.GunType);
                     }
                 }

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 
 namespace DRANOVAN.XNA.Games.AvatarPaintBall.GameModes
 {
-    public class TeamSurvivorGameMode : GameMode
+    public abstract class TeamSurvivorGameMode : GameMode
     {
     }
 }

@@ -20,6 +20,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
     using DRANOVAN.XNA.Games.AvatarPaintBall.Actions;
     using DRANOVAN.XNA.Games.AvatarPaintBall.GameModes;
     using DRANOVAN.XNA.Games.AvatarPaintBall.Network.Messages;
+    using DRANOVAN.XNA.Games.AvatarPaintBall.Powerups;
 
     using System;
     using System.IO;
@@ -423,7 +424,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
         private void BeginHostGame()
         {
-            if ( !_player._signedInGamer.Privileges.AllowOnlineSessions || this.SignedInGamer.IsGuest )
+            if ( !_player.SignedInGamer.Privileges.AllowOnlineSessions || this.SignedInGamer.IsGuest )
             {
                 _currentConnectInfo.SessionType = NetworkSessionType.SystemLink;
             }

@@ -41,7 +41,7 @@ namespace DRANOVAN.XNA.Avatars.Actions
             base.OnStart(entity);
         }
 
-        protected override void OnTick(DRANOVAN.XNA.DRANOVANGame game, Entity entity, GameTime deltaT)
+        protected override void OnTick(DRANOVAN.XNA.Games.DRANOVANGame game, Entity entity, GameTime deltaT)
         {
             _finished = true;           
             if (wait)

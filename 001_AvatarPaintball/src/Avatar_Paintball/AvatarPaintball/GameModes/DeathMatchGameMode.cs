@@ -23,7 +23,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.GameModes
         public override void ScoreHit(PlayerEntity shooter, PlayerEntity playHit)
         {
             shooter.Stats.Kills++;
-            if (shooter.Gun.GunType == Gun.GunTypes.ArchGun)
+            if (shooter.Gun.GunType == Gun.GunTypes.Basic)
                 shooter.AddPoints(20);
             else
                 shooter.AddPoints(10);

@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Threading;
+using DRANOVAN.XNA.Avatars;
+using DRANOVAN.XNA.Games.AvatarPaintBall;
+using DRANOVAN.XNA.Reflection;
+using Xunit;
+
+// The games under test share statics (AvatarPaintballGame.Instance, Console): one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AvatarPaintball.Tests
+{
+    /// <summary>
+    /// Runs the real game as Program.Main does, with a pad script on standard input and its storage
+    /// in a temporary folder, and keeps what it printed.
+    /// </summary>
+    internal sealed class GamePlay : IDisposable
+    {
+        /// <summary>Start (sign in), Start (storage selector), A (hard drive): the main menu.</summary>
+        public const string ToMainMenu = "wait 5\nStart\nwait 5\nStart\nwait 5\nA\nwait 10\n";
+
+        /// <summary>From the main menu, Practice Mode up to the first frames of the round.</summary>
+        public const string ToPracticeRound = ToMainMenu + "A\nwait 1220\n";
+
+        public readonly string StorageFolder = Path.Combine(Path.GetTempPath(), "avatarpaintball-" + Guid.NewGuid().ToString("N"));
+        public AvatarPaintballGame Game;
+        public string Output;
+
+        public GamePlay()
+        {
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", StorageFolder);
+        }
+
+        public string SaveFile
+        {
+            get { return Path.Combine(StorageFolder, "XnaStorage", "AvatarPaintBall", "savegame.sav"); }
+        }
+
+        public AvatarPaintballGame Run(string script, Action<AvatarPaintballGame> beforeRun = null)
+        {
+            CommonAssembly.Initalize();
+            AvatarsAssembly.Initalize();
+
+            TextReader input = Console.In;
+            TextWriter output = Console.Out;
+            StringWriter printed = new StringWriter();
+            Console.SetIn(new StringReader(script));
+            Console.SetOut(printed);
+            try
+            {
+                if (Game != null)
+                {
+                    Game.Dispose();
+                }
+                Game = new AvatarPaintballGame();
+                if (beforeRun != null)
+                {
+                    beforeRun(Game);
+                }
+                Game.Run();
+            }
+            finally
+            {
+                Console.SetIn(input);
+                Console.SetOut(output);
+                Output = printed.ToString();
+            }
+            return Game;
+        }
+
+        /// <summary>The game saves on a worker thread; waits for the file.</summary>
+        public byte[] WaitForSaveFile()
+        {
+            for (int i = 0; i < 100 && !File.Exists(SaveFile); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Thread.Sleep(100);
+            return File.ReadAllBytes(SaveFile);
+        }
+
+        public void Dispose()
+        {
+            if (Game != null)
+            {
+                Game.Dispose();
+            }
+            if (Directory.Exists(StorageFolder))
+            {
+                Directory.Delete(StorageFolder, true);
+            }
+        }
+    }
+}
