@@ -231,8 +231,14 @@ namespace DRANOVAN.XNA.Games
                 _errorBatch.Begin();
                 try
                 {
-                    _errorBatch.DrawString(font, exception.Message, new Vector2(area.Left, area.Top), Color.White);
-                    _errorBatch.DrawString(font, url, new Vector2(area.Left, area.Top + font.LineSpacing * 2), Color.White);
+                    Vector2 position = new Vector2(area.Left, area.Top);
+                    for (Exception e = exception; e != null; e = e.InnerException)
+                    {
+                        _errorBatch.DrawString(font, e.Message, position, Color.White);
+                        position.Y += font.LineSpacing;
+                    }
+                    position.Y += font.LineSpacing;
+                    _errorBatch.DrawString(font, url, position, Color.White);
                 }
                 finally
                 {
