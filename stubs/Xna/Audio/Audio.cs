@@ -1,26 +1,20 @@
 // Stand-in for the XNA Framework 3.1 audio (XACT, Windows / Xbox 360 only), written for this project from its
 // callers. It is silent and reads no files: every cue name plays, and a cue is playing from Play until Stop.
-using System;
 
 namespace Microsoft.Xna.Framework.Audio
 {
     public enum AudioStopOptions
     {
-        AsAuthored,
-        Immediate,
+        Immediate = 1,
     }
 
-    public class AudioEngine : IDisposable
+    public class AudioEngine
     {
         public AudioEngine(string settingsFile)
         {
         }
 
         public void Update()
-        {
-        }
-
-        public void Dispose()
         {
         }
     }
@@ -40,22 +34,14 @@ namespace Microsoft.Xna.Framework.Audio
 
         public Cue GetCue(string name)
         {
-            return new Cue(name);
+            return new Cue();
         }
     }
 
     public sealed class Cue
     {
-        private readonly string _name;
-
-        internal Cue(string name)
+        internal Cue()
         {
-            _name = name;
-        }
-
-        public string Name
-        {
-            get { return _name; }
         }
 
         public bool IsPlaying { get; private set; }

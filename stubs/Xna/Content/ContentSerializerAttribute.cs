@@ -9,15 +9,5 @@ namespace Microsoft.Xna.Framework.Content
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
     public sealed class ContentSerializerAttribute : Attribute
     {
-        public string ElementName { get; set; }
-        public bool Optional { get; set; }
-    }
-
-    /// <summary>
-    /// Marks a public field or property the XML content reader leaves alone.
-    /// </summary>
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
-    public sealed class ContentSerializerIgnoreAttribute : Attribute
-    {
     }
 }

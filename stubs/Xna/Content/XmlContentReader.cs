@@ -114,7 +114,7 @@ namespace Microsoft.Xna.Framework.Content
 
         #region Lookups
         /// <summary>
-        /// Public fields and read/write properties, or any member marked [ContentSerializer] (ElementName honoured).
+        /// Public fields and read/write properties, or any member marked [ContentSerializer].
         /// </summary>
         private static MemberInfo FindMember(Type type, string elementName)
         {
@@ -122,9 +122,7 @@ namespace Microsoft.Xna.Framework.Content
             {
                 foreach (MemberInfo member in declaring.GetFields(Members).Cast<MemberInfo>().Concat(declaring.GetProperties(Members)))
                 {
-                    ContentSerializerAttribute serializer = member.GetCustomAttribute<ContentSerializerAttribute>();
-                    string name = serializer != null && serializer.ElementName != null ? serializer.ElementName : member.Name;
-                    if (name == elementName && (serializer != null || IsPublicMember(member)))
+                    if (member.Name == elementName && (member.IsDefined(typeof(ContentSerializerAttribute)) || IsPublicMember(member)))
                     {
                         return member;
                     }
@@ -135,10 +133,6 @@ namespace Microsoft.Xna.Framework.Content
 
         private static bool IsPublicMember(MemberInfo member)
         {
-            if (member.IsDefined(typeof(ContentSerializerIgnoreAttribute)))
-            {
-                return false;
-            }
             FieldInfo field = member as FieldInfo;
             if (field != null)
             {

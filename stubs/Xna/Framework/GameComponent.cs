@@ -13,10 +13,7 @@ namespace Microsoft.Xna.Framework
     {
         public GameComponent(Game game)
         {
-            Game = game;
         }
-
-        public Game Game { get; private set; }
 
         public virtual void Initialize()
         {

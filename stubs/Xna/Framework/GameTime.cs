@@ -20,7 +20,5 @@ namespace Microsoft.Xna.Framework
 
         public TimeSpan ElapsedGameTime { get; internal set; }
         public TimeSpan TotalGameTime { get; internal set; }
-        public TimeSpan ElapsedRealTime { get { return ElapsedGameTime; } }
-        public TimeSpan TotalRealTime { get { return TotalGameTime; } }
     }
 }

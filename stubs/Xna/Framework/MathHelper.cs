@@ -15,11 +15,6 @@ namespace Microsoft.Xna.Framework
             return degrees * (Pi / 180f);
         }
 
-        public static float ToDegrees(float radians)
-        {
-            return radians * (180f / Pi);
-        }
-
         public static float Clamp(float value, float min, float max)
         {
             return value > max ? max : (value < min ? min : value);

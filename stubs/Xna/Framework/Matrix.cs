@@ -33,43 +33,21 @@ namespace Microsoft.Xna.Framework
         public Vector3 Translation
         {
             get { return new Vector3(M41, M42, M43); }
-            set { M41 = value.X; M42 = value.Y; M43 = value.Z; }
-        }
-
-        public Vector3 Right
-        {
-            get { return new Vector3(M11, M12, M13); }
-            set { M11 = value.X; M12 = value.Y; M13 = value.Z; }
-        }
-
-        public Vector3 Left
-        {
-            get { return -Right; }
-            set { Right = -value; }
         }
 
         public Vector3 Up
         {
             get { return new Vector3(M21, M22, M23); }
-            set { M21 = value.X; M22 = value.Y; M23 = value.Z; }
-        }
-
-        public Vector3 Down
-        {
-            get { return -Up; }
-            set { Up = -value; }
         }
 
         public Vector3 Backward
         {
             get { return new Vector3(M31, M32, M33); }
-            set { M31 = value.X; M32 = value.Y; M33 = value.Z; }
         }
 
         public Vector3 Forward
         {
             get { return -Backward; }
-            set { Backward = -value; }
         }
         #endregion
 
@@ -89,19 +67,9 @@ namespace Microsoft.Xna.Framework
             return Matrix4x4.CreateScale(scales.ToNumerics()).ToXna();
         }
 
-        public static Matrix CreateScale(float scale)
-        {
-            return Matrix4x4.CreateScale(scale).ToXna();
-        }
-
         public static Matrix CreateFromQuaternion(Quaternion quaternion)
         {
             return Matrix4x4.CreateFromQuaternion(quaternion.ToNumerics()).ToXna();
-        }
-
-        public static Matrix CreateFromAxisAngle(Vector3 axis, float angle)
-        {
-            return Matrix4x4.CreateFromAxisAngle(axis.ToNumerics(), angle).ToXna();
         }
 
         public static Matrix CreateRotationX(float radians)
@@ -112,11 +80,6 @@ namespace Microsoft.Xna.Framework
         public static Matrix CreateRotationY(float radians)
         {
             return Matrix4x4.CreateRotationY(radians).ToXna();
-        }
-
-        public static Matrix CreateRotationZ(float radians)
-        {
-            return Matrix4x4.CreateRotationZ(radians).ToXna();
         }
 
         public static Matrix CreateWorld(Vector3 position, Vector3 forward, Vector3 up)
@@ -146,11 +109,6 @@ namespace Microsoft.Xna.Framework
         public static Matrix Multiply(Matrix matrix1, Matrix matrix2)
         {
             return (matrix1.ToNumerics() * matrix2.ToNumerics()).ToXna();
-        }
-
-        public static Matrix Lerp(Matrix matrix1, Matrix matrix2, float amount)
-        {
-            return Matrix4x4.Lerp(matrix1.ToNumerics(), matrix2.ToNumerics(), amount).ToXna();
         }
 
         public bool Decompose(out Vector3 scale, out Quaternion rotation, out Vector3 translation)

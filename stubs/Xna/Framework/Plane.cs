@@ -15,12 +15,6 @@ namespace Microsoft.Xna.Framework
             D = d;
         }
 
-        public Plane(float a, float b, float c, float d)
-        {
-            Normal = new Vector3(a, b, c);
-            D = d;
-        }
-
         public Plane(Vector3 point1, Vector3 point2, Vector3 point3)
         {
             System.Numerics.Plane plane = System.Numerics.Plane.CreateFromVertices(point1.ToNumerics(), point2.ToNumerics(), point3.ToNumerics());

@@ -27,11 +27,6 @@ namespace Microsoft.Xna.Framework
             return System.Numerics.Quaternion.CreateFromAxisAngle(axis.ToNumerics(), angle).ToXna();
         }
 
-        public static Quaternion CreateFromRotationMatrix(Matrix matrix)
-        {
-            return System.Numerics.Quaternion.CreateFromRotationMatrix(matrix.ToNumerics()).ToXna();
-        }
-
         public void Normalize()
         {
             this = Normalize(this);
@@ -40,16 +35,6 @@ namespace Microsoft.Xna.Framework
         public static Quaternion Normalize(Quaternion quaternion)
         {
             return System.Numerics.Quaternion.Normalize(quaternion.ToNumerics()).ToXna();
-        }
-
-        public static Quaternion Slerp(Quaternion quaternion1, Quaternion quaternion2, float amount)
-        {
-            return System.Numerics.Quaternion.Slerp(quaternion1.ToNumerics(), quaternion2.ToNumerics(), amount).ToXna();
-        }
-
-        public static Quaternion Inverse(Quaternion quaternion)
-        {
-            return System.Numerics.Quaternion.Inverse(quaternion.ToNumerics()).ToXna();
         }
         #endregion
 

@@ -39,10 +39,5 @@ namespace Microsoft.Xna.Framework
         public int Bottom { get { return Y + Height; } }
         public Point Center { get { return new Point(X + Width / 2, Y + Height / 2); } }
         #endregion
-
-        public bool Contains(int x, int y)
-        {
-            return X <= x && x < X + Width && Y <= y && y < Y + Height;
-        }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the XNA Framework 3.1 math (Windows / Xbox 360 only), written for this project from its callers.
 using System;
-using System.Globalization;
 
 namespace Microsoft.Xna.Framework
 {
@@ -16,15 +15,8 @@ namespace Microsoft.Xna.Framework
             Y = y;
         }
 
-        public Vector2(float value)
-        {
-            X = value;
-            Y = value;
-        }
-
         #region Static Properties
         public static Vector2 Zero { get { return new Vector2(0f, 0f); } }
-        public static Vector2 One { get { return new Vector2(1f, 1f); } }
         #endregion
 
         #region Methods
@@ -43,12 +35,6 @@ namespace Microsoft.Xna.Framework
             float inverse = 1f / Length();
             X *= inverse;
             Y *= inverse;
-        }
-
-        public static Vector2 Normalize(Vector2 value)
-        {
-            value.Normalize();
-            return value;
         }
 
         public static float Dot(Vector2 value1, Vector2 value2)
@@ -78,29 +64,9 @@ namespace Microsoft.Xna.Framework
             return new Vector2(value1.X - value2.X, value1.Y - value2.Y);
         }
 
-        public static Vector2 operator -(Vector2 value)
-        {
-            return new Vector2(-value.X, -value.Y);
-        }
-
         public static Vector2 operator *(Vector2 value, float scaleFactor)
         {
             return new Vector2(value.X * scaleFactor, value.Y * scaleFactor);
-        }
-
-        public static Vector2 operator *(float scaleFactor, Vector2 value)
-        {
-            return value * scaleFactor;
-        }
-
-        public static Vector2 operator *(Vector2 value1, Vector2 value2)
-        {
-            return new Vector2(value1.X * value2.X, value1.Y * value2.Y);
-        }
-
-        public static Vector2 operator /(Vector2 value, float divider)
-        {
-            return value * (1f / divider);
         }
 
         public static bool operator ==(Vector2 value1, Vector2 value2)
@@ -123,11 +89,6 @@ namespace Microsoft.Xna.Framework
         public override int GetHashCode()
         {
             return X.GetHashCode() ^ Y.GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1}}}", X, Y);
         }
         #endregion
     }

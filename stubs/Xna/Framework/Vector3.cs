@@ -24,25 +24,14 @@ namespace Microsoft.Xna.Framework
             Z = value;
         }
 
-        public Vector3(Vector2 value, float z)
-        {
-            X = value.X;
-            Y = value.Y;
-            Z = z;
-        }
-
         #region Static Properties
         public static Vector3 Zero { get { return new Vector3(0f); } }
         public static Vector3 One { get { return new Vector3(1f); } }
         public static Vector3 UnitX { get { return new Vector3(1f, 0f, 0f); } }
         public static Vector3 UnitY { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 UnitZ { get { return new Vector3(0f, 0f, 1f); } }
         public static Vector3 Up { get { return new Vector3(0f, 1f, 0f); } }
         public static Vector3 Down { get { return new Vector3(0f, -1f, 0f); } }
-        public static Vector3 Right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 Left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 Forward { get { return new Vector3(0f, 0f, -1f); } }
-        public static Vector3 Backward { get { return new Vector3(0f, 0f, 1f); } }
         #endregion
 
         #region Methods
@@ -64,22 +53,9 @@ namespace Microsoft.Xna.Framework
             Z *= inverse;
         }
 
-        public static Vector3 Normalize(Vector3 value)
-        {
-            value.Normalize();
-            return value;
-        }
-
         public static float Dot(Vector3 vector1, Vector3 vector2)
         {
             return vector1.X * vector2.X + vector1.Y * vector2.Y + vector1.Z * vector2.Z;
-        }
-
-        public static Vector3 Cross(Vector3 vector1, Vector3 vector2)
-        {
-            return new Vector3(vector1.Y * vector2.Z - vector1.Z * vector2.Y,
-                               vector1.Z * vector2.X - vector1.X * vector2.Z,
-                               vector1.X * vector2.Y - vector1.Y * vector2.X);
         }
 
         public static float Distance(Vector3 value1, Vector3 value2)
@@ -95,16 +71,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 Lerp(Vector3 value1, Vector3 value2, float amount)
         {
             return value1 + (value2 - value1) * amount;
-        }
-
-        public static Vector3 Min(Vector3 value1, Vector3 value2)
-        {
-            return new Vector3(Math.Min(value1.X, value2.X), Math.Min(value1.Y, value2.Y), Math.Min(value1.Z, value2.Z));
-        }
-
-        public static Vector3 Max(Vector3 value1, Vector3 value2)
-        {
-            return new Vector3(Math.Max(value1.X, value2.X), Math.Max(value1.Y, value2.Y), Math.Max(value1.Z, value2.Z));
         }
 
         public static Vector3 Transform(Vector3 position, Matrix matrix)
@@ -147,16 +113,6 @@ namespace Microsoft.Xna.Framework
         public static Vector3 operator *(Vector3 value, float scaleFactor)
         {
             return new Vector3(value.X * scaleFactor, value.Y * scaleFactor, value.Z * scaleFactor);
-        }
-
-        public static Vector3 operator *(float scaleFactor, Vector3 value)
-        {
-            return value * scaleFactor;
-        }
-
-        public static Vector3 operator *(Vector3 value1, Vector3 value2)
-        {
-            return new Vector3(value1.X * value2.X, value1.Y * value2.Y, value1.Z * value2.Z);
         }
 
         public static Vector3 operator /(Vector3 value, float divider)

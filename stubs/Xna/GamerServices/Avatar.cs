@@ -14,8 +14,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public enum AvatarRendererState
     {
-        Loading,
-        Ready,
+        Ready = 1,
         Unavailable,
     }
 
@@ -253,8 +252,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             get { return _parentBones; }
         }
 
-        public bool IsDisposed { get; private set; }
-
         internal static ReadOnlyCollection<Matrix> StandInBindPose
         {
             get { return _bindPose; }
@@ -266,7 +263,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public void Dispose()
         {
-            IsDisposed = true;
         }
     }
 

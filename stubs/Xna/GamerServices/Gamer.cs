@@ -148,8 +148,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public enum GamerPresenceMode
     {
-        None,
-        ChallengeMode,
+        ChallengeMode = 1,
     }
 
     public sealed class GamerPresence

@@ -11,9 +11,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public enum MessageBoxIcon
     {
-        None,
-        Error,
-        Warning,
+        Warning = 2,
         Alert,
     }
 

@@ -23,8 +23,6 @@ namespace Microsoft.Xna.Framework.Graphics
             _data = data;
         }
 
-        public int SizeInBytes { get { return _data.Length; } }
-
         public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount, int vertexStride) where T : struct
         {
             int size = Unsafe.SizeOf<T>();
@@ -50,7 +48,6 @@ namespace Microsoft.Xna.Framework.Graphics
         }
 
         public IndexElementSize IndexElementSize { get; private set; }
-        public int SizeInBytes { get { return _data.Length; } }
 
         public void GetData<T>(int offsetInBytes, T[] data, int startIndex, int elementCount) where T : struct
         {

@@ -31,11 +31,6 @@ namespace Microsoft.Xna.Framework.Graphics
             A = a;
         }
 
-        public Color(Vector3 vector)
-            : this(new Vector4(vector, 1f))
-        {
-        }
-
         public Color(Vector4 vector)
             : this(ToByte(vector.X), ToByte(vector.Y), ToByte(vector.Z), ToByte(vector.W))
         {

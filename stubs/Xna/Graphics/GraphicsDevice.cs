@@ -9,9 +9,7 @@ namespace Microsoft.Xna.Framework.Graphics
     [Flags]
     public enum ClearOptions
     {
-        Target = 1,
-        DepthBuffer = 2,
-        Stencil = 4
+        DepthBuffer = 2
     }
 
     public class PresentationParameters

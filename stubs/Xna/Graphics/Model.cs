@@ -22,7 +22,6 @@ namespace Microsoft.Xna.Framework.Graphics
         #region Properties
         public ModelBoneCollection Bones { get; private set; }
         public ModelMeshCollection Meshes { get; private set; }
-        public ModelBone Root { get { return Bones[0]; } }
         public object Tag { get; set; }
         #endregion
 

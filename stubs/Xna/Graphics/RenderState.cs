@@ -5,52 +5,33 @@ namespace Microsoft.Xna.Framework.Graphics
     #region Enums
     public enum CompareFunction
     {
-        Never = 1,
-        Less,
-        Equal,
-        LessEqual,
-        Greater,
-        NotEqual,
-        GreaterEqual,
-        Always
+        Greater = 5,
+        Always = 8
     }
 
     public enum CullMode
     {
         None = 1,
-        CullClockwiseFace,
-        CullCounterClockwiseFace
+        CullCounterClockwiseFace = 3
     }
 
     public enum Blend
     {
         Zero = 1,
         One,
-        SourceColor,
-        InverseSourceColor,
-        SourceAlpha,
-        InverseSourceAlpha,
-        DestinationAlpha,
-        InverseDestinationAlpha,
-        DestinationColor,
-        InverseDestinationColor,
-        SourceAlphaSaturation
+        SourceAlpha = 5,
+        InverseSourceAlpha
     }
 
     public enum TextureAddressMode
     {
         Wrap = 1,
-        Mirror,
-        Clamp,
-        Border,
-        MirrorOnce
+        Mirror
     }
 
     public enum TextureFilter
     {
-        None,
-        Point,
-        Linear,
+        Linear = 2,
         Anisotropic
     }
     #endregion

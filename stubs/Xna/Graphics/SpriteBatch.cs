@@ -6,8 +6,7 @@ namespace Microsoft.Xna.Framework.Graphics
 {
     public enum SpriteBlendMode
     {
-        None,
-        AlphaBlend,
+        AlphaBlend = 1,
         Additive
     }
 
@@ -15,8 +14,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum SpriteEffects
     {
         None = 0,
-        FlipHorizontally = 1,
-        FlipVertically = 2
+        FlipHorizontally = 1
     }
 
     /// <summary>
@@ -47,11 +45,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         #region Draw
         public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color)
-        {
-            Show(texture);
-        }
-
-        public void Draw(Texture2D texture, Vector2 position, Color color)
         {
             Show(texture);
         }

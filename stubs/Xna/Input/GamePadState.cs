@@ -20,9 +20,7 @@ namespace Microsoft.Xna.Framework.Input
         public ButtonState Start { get { return StateOf(Buttons.Start); } }
         public ButtonState LeftShoulder { get { return StateOf(Buttons.LeftShoulder); } }
         public ButtonState RightShoulder { get { return StateOf(Buttons.RightShoulder); } }
-        public ButtonState LeftStick { get { return StateOf(Buttons.LeftStick); } }
         public ButtonState RightStick { get { return StateOf(Buttons.RightStick); } }
-        public ButtonState BigButton { get { return StateOf(Buttons.BigButton); } }
         #endregion
 
         private ButtonState StateOf(Buttons button)
@@ -83,7 +81,6 @@ namespace Microsoft.Xna.Framework.Input
             Triggers = triggers;
             Buttons = buttons;
             DPad = dPad;
-            IsConnected = true;
         }
 
         #region Properties
@@ -91,7 +88,6 @@ namespace Microsoft.Xna.Framework.Input
         public GamePadDPad DPad { get; private set; }
         public GamePadThumbSticks ThumbSticks { get; private set; }
         public GamePadTriggers Triggers { get; private set; }
-        public bool IsConnected { get; private set; }
         #endregion
 
         public bool IsButtonDown(Buttons button)

@@ -13,7 +13,6 @@ namespace Microsoft.Xna.Framework.Net
     [Flags]
     public enum SendDataOptions
     {
-        None = 0,
         Reliable = 1,
         InOrder = 2,
         ReliableInOrder = 3,
@@ -21,10 +20,8 @@ namespace Microsoft.Xna.Framework.Net
 
     public enum NetworkSessionType
     {
-        Local,
-        SystemLink,
+        SystemLink = 1,
         PlayerMatch,
-        Ranked,
     }
 
     public enum NetworkSessionEndReason

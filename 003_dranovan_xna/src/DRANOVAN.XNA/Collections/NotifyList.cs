@@ -24,12 +24,6 @@ namespace DRANOVAN.XNA.Collections
         public T this[int index]
         {
             get { return _items[index]; }
-            set
-            {
-                OnValidate(value);
-                OnSet(index, _items[index], value);
-                _items[index] = value;
-            }
         }
 
         #endregion

@@ -17,11 +17,6 @@ namespace DRANOVAN.XNA.Drawing
             _end = end;
         }
 
-        public Vector3 Start
-        {
-            get { return _start; }
-        }
-
         public Vector3 End
         {
             get { return _end; }
