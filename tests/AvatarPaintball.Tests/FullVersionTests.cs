@@ -27,17 +27,6 @@ namespace AvatarPaintball.Tests
             Guide.SimulateTrialMode = true;
         }
 
-        private static void OnRoundFrame(AvatarPaintballGame game, int frame, Action action)
-        {
-            int playing = 0;
-            game._gameScreen.Updating += (sender, e) =>
-            {
-                if (game.CurrentGameState is PlayingState && ++playing == frame)
-                {
-                    action();
-                }
-            };
-        }
 
         [Fact]
         public void TopPlayersListsTheBestSixteenWithThePlayerInRed()
@@ -150,12 +139,12 @@ namespace AvatarPaintball.Tests
                 {
                     PlayerEntity p = null;
                     Func<bool> bubble = () => p.Children.OfType<ShieldBubble>().Single().Visible;
-                    OnRoundFrame(g, 10, () => { p = g._player; Drop(g, GameItemTypes.PowerUpSpeed); });
-                    OnRoundFrame(g, 20, () => Drop(g, GameItemTypes.PowerUpAccuracy));
-                    OnRoundFrame(g, 30, () => Drop(g, GameItemTypes.PowerUpShield));
-                    OnRoundFrame(g, 40, () => Drop(g, GameItemTypes.PowerUpStealth));
-                    OnRoundFrame(g, 60, () => seen.Add(string.Format("during {0} {1} {2} {3}", p.SpeedMult, p.AccuracyMult, bubble(), p.Visible)));
-                    OnRoundFrame(g, 600, () =>
+                    GamePlay.OnRoundFrame(g, 10, () => { p = g._player; Drop(g, GameItemTypes.PowerUpSpeed); });
+                    GamePlay.OnRoundFrame(g, 20, () => Drop(g, GameItemTypes.PowerUpAccuracy));
+                    GamePlay.OnRoundFrame(g, 30, () => Drop(g, GameItemTypes.PowerUpShield));
+                    GamePlay.OnRoundFrame(g, 40, () => Drop(g, GameItemTypes.PowerUpStealth));
+                    GamePlay.OnRoundFrame(g, 60, () => seen.Add(string.Format("during {0} {1} {2} {3}", p.SpeedMult, p.AccuracyMult, bubble(), p.Visible)));
+                    GamePlay.OnRoundFrame(g, 600, () =>
                     {
                         seen.Add(string.Format("after {0} {1} {2} {3}", p.SpeedMult, p.AccuracyMult, bubble(), p.Visible));
                         beforeTeleport = p.LocalPosition;
@@ -180,7 +169,7 @@ namespace AvatarPaintball.Tests
             {
                 Guide.SimulateTrialMode = true;
                 AvatarPaintballGame game = play.Run(GamePlay.ToPracticeRound + "wait 30\nBack\nwait 5\nB\nwait 5\nB\nwait 5\n", g =>
-                    OnRoundFrame(g, 10, () => Guide.SimulateTrialMode = false));
+                    GamePlay.OnRoundFrame(g, 10, () => Guide.SimulateTrialMode = false));
 
                 Assert.Contains("Thank you for purchasing (Red)\nGun Upgraded (Red)\n", play.Output);
                 Assert.Equal(Gun.GunTypes.Improved, game._player.Gun.GunType);

@@ -69,6 +69,19 @@ namespace AvatarPaintball.Tests
             return Game;
         }
 
+        /// <summary>Runs the action once, on the given frame of the round (counted from its start).</summary>
+        public static void OnRoundFrame(AvatarPaintballGame game, int frame, Action action)
+        {
+            int playing = 0;
+            game._gameScreen.Updating += (sender, e) =>
+            {
+                if (game.CurrentGameState is PlayingState && ++playing == frame)
+                {
+                    action();
+                }
+            };
+        }
+
         /// <summary>The game saves on a worker thread; waits for the file.</summary>
         public byte[] WaitForSaveFile()
         {

@@ -15,18 +15,6 @@ namespace AvatarPaintball.Tests
     /// </summary>
     public class PracticeRoundTests
     {
-        /// <summary>Runs the action once, on the given frame of the round (counted from its start).</summary>
-        private static void OnRoundFrame(AvatarPaintballGame game, int frame, Action action)
-        {
-            int playing = 0;
-            game._gameScreen.Updating += (sender, e) =>
-            {
-                if (game.CurrentGameState is PlayingState && ++playing == frame)
-                {
-                    action();
-                }
-            };
-        }
 
         [Fact]
         public void AShotAtATargetScoresAndANewTargetPopsUp()
@@ -35,7 +23,7 @@ namespace AvatarPaintball.Tests
             {
                 int hitId = 0;
                 AvatarPaintballGame game = play.Run(GamePlay.ToPracticeRound + "wait 25\nRightTrigger 1\nwait 2\nRightTrigger 0\nwait 60\n", g =>
-                    OnRoundFrame(g, 40, () =>
+                    GamePlay.OnRoundFrame(g, 40, () =>
                     {
                         // The player stands in the open facing -Z; a target waits 3 m in front of the muzzle.
                         PlayerEntity player = g._player;
@@ -65,13 +53,13 @@ namespace AvatarPaintball.Tests
                 Powerup refused = null;
                 AvatarPaintballGame game = play.Run(GamePlay.ToPracticeRound + "wait 60\n", g =>
                 {
-                    OnRoundFrame(g, 10, () =>
+                    GamePlay.OnRoundFrame(g, 10, () =>
                     {
                         g._player.Gun.Ammo = 10;
                         PaintBallPowerUp ammo = g._environment._gameItems.Values.OfType<PaintBallPowerUp>().First();
                         g._player.LocalPosition = new Vector3(ammo.LocalPosition.X, g._player.LocalPosition.Y, ammo.LocalPosition.Z);
                     });
-                    OnRoundFrame(g, 40, () =>
+                    GamePlay.OnRoundFrame(g, 40, () =>
                     {
                         refused = g._environment._gameItems.Values.OfType<Powerup>().First(p => !(p is PaintBallPowerUp));
                         g._player.LocalPosition = new Vector3(refused.LocalPosition.X, g._player.LocalPosition.Y, refused.LocalPosition.Z);
@@ -94,7 +82,7 @@ namespace AvatarPaintball.Tests
             {
                 // 30 frames into the round, one second is left; the player has 3 points.
                 AvatarPaintballGame game = play.Run(GamePlay.ToPracticeRound + "wait 300\n", g =>
-                    OnRoundFrame(g, 30, () =>
+                    GamePlay.OnRoundFrame(g, 30, () =>
                     {
                         g._gameMode.TimeRemaining = TimeSpan.FromSeconds(1);
                         g._player.Points = 3;
@@ -127,7 +115,7 @@ namespace AvatarPaintball.Tests
             using (GamePlay play = new GamePlay())
             {
                 AvatarPaintballGame game = play.Run(GamePlay.ToPracticeRound + "wait 1300\n", g =>
-                    OnRoundFrame(g, 30, () => g._gameMode.TimeRemaining = TimeSpan.FromSeconds(1)));
+                    GamePlay.OnRoundFrame(g, 30, () => g._gameMode.TimeRemaining = TimeSpan.FromSeconds(1)));
 
                 Assert.IsType<PlayingState>(game.CurrentGameState);
                 Assert.Equal(2, game._player.Stats.GamesPlayed);
