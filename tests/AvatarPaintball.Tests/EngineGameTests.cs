@@ -21,23 +21,6 @@ namespace AvatarPaintball.Tests
     /// </summary>
     public class EngineGameTests
     {
-        private static void Run(Game game, string script)
-        {
-            TextReader input = Console.In;
-            TextWriter output = Console.Out;
-            Console.SetIn(new StringReader(script));
-            Console.SetOut(TextWriter.Null);
-            try
-            {
-                game.Run();
-            }
-            finally
-            {
-                Console.SetIn(input);
-                Console.SetOut(output);
-            }
-        }
-
         private sealed class PressCounter : Screen
         {
             public int Presses;
@@ -90,7 +73,7 @@ namespace AvatarPaintball.Tests
         {
             RoutingGame game = new RoutingGame();
 
-            Run(game, "A\nwait 3\nA\nwait 3\n");
+            GamePlay.RunScript(game, "A\nwait 3\nA\nwait 3\n");
 
             // The first A pushed the popup, which did not see it; the second went to the popup only.
             Assert.Equal(1, game.Bottom.Presses);
@@ -167,7 +150,7 @@ namespace AvatarPaintball.Tests
         {
             EchoGame game = new EchoGame();
 
-            Run(game, "wait 5\n");
+            GamePlay.RunScript(game, "wait 5\n");
 
             Assert.NotNull(game.Joined);
             Assert.True(game.Joined.IsLocal);

@@ -42,6 +42,22 @@ namespace AvatarPaintball.Tests
             CommonAssembly.Initalize();
             AvatarsAssembly.Initalize();
 
+            if (Game != null)
+            {
+                Game.Dispose();
+            }
+            Game = new AvatarPaintballGame();
+            if (beforeRun != null)
+            {
+                beforeRun(Game);
+            }
+            Output = RunScript(Game, script);
+            return Game;
+        }
+
+        /// <summary>Runs a game with the pad script on standard input; returns what it printed.</summary>
+        public static string RunScript(Microsoft.Xna.Framework.Game game, string script)
+        {
             TextReader input = Console.In;
             TextWriter output = Console.Out;
             StringWriter printed = new StringWriter();
@@ -49,24 +65,14 @@ namespace AvatarPaintball.Tests
             Console.SetOut(printed);
             try
             {
-                if (Game != null)
-                {
-                    Game.Dispose();
-                }
-                Game = new AvatarPaintballGame();
-                if (beforeRun != null)
-                {
-                    beforeRun(Game);
-                }
-                Game.Run();
+                game.Run();
             }
             finally
             {
                 Console.SetIn(input);
                 Console.SetOut(output);
-                Output = printed.ToString();
             }
-            return Game;
+            return printed.ToString();
         }
 
         /// <summary>Runs the action once, on the given frame of the round (counted from its start).</summary>
