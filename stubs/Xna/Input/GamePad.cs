@@ -20,7 +20,7 @@ namespace Microsoft.Xna.Framework.Input
         {
             if (playerIndex == PlayerIndex.One && Guide.IsVisible)
             {
-                return new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+                return new GamePadState();
             }
             return GetRawState(playerIndex);
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text;
 using Microsoft.Xna.Framework;
@@ -57,23 +58,20 @@ namespace DRANOVAN.XNA.Drawing
                 }
 
                 int indexCount = part.PrimitiveCount * 3;
+                int[] elements = new int[indexCount];
                 if (mesh.IndexBuffer.IndexElementSize == IndexElementSize.SixteenBits)
                 {
-                    ushort[] elements = new ushort[indexCount];
-                    mesh.IndexBuffer.GetData<ushort>(part.StartIndex * 2, elements, 0, indexCount);
-                    for (int i = 0; i < indexCount; i += 3)
-                    {
-                        indices.Add(new TriangleVertexIndices(elements[i] + offset, elements[i + 1] + offset, elements[i + 2] + offset));
-                    }
+                    ushort[] shortElements = new ushort[indexCount];
+                    mesh.IndexBuffer.GetData<ushort>(part.StartIndex * 2, shortElements, 0, indexCount);
+                    Array.Copy(shortElements, elements, indexCount);
                 }
                 else
                 {
-                    int[] elements = new int[indexCount];
                     mesh.IndexBuffer.GetData<int>(part.StartIndex * 4, elements, 0, indexCount);
-                    for (int i = 0; i < indexCount; i += 3)
-                    {
-                        indices.Add(new TriangleVertexIndices(elements[i] + offset, elements[i + 1] + offset, elements[i + 2] + offset));
-                    }
+                }
+                for (int i = 0; i < indexCount; i += 3)
+                {
+                    indices.Add(new TriangleVertexIndices(elements[i] + offset, elements[i + 1] + offset, elements[i + 2] + offset));
                 }
             }
         }
