@@ -4,6 +4,7 @@ using System.Threading;
 using DRANOVAN.XNA.Avatars;
 using DRANOVAN.XNA.Games.AvatarPaintBall;
 using DRANOVAN.XNA.Reflection;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 // The games under test share statics (AvatarPaintballGame.Instance, Console): one test at a time.
@@ -86,6 +87,18 @@ namespace AvatarPaintball.Tests
                     action();
                 }
             };
+        }
+
+        /// <summary>Stands the player in the open at the origin facing -Z; returns the spot on the ground that lies the
+        /// distance in front of the gun's muzzle.</summary>
+        public static Vector3 AimFromOrigin(AvatarPaintballGame game, float distance)
+        {
+            PlayerEntity player = game._player;
+            player.LocalPosition = new Vector3(0, DRANOVAN.XNA.Games.AvatarPaintBall.Environment.GroundLevel, 0);
+            player.LocalRotation = Quaternion.Identity;
+            Vector3 tip = game._gunModels[(int)player.Gun.GunType].Bones["BarrelTip"].Transform.Translation;
+            Vector3 muzzle = Vector3.Transform(tip + Gun.BulletSaftyOffset, player.Gun.LocalToWorld);
+            return new Vector3(muzzle.X, 0, muzzle.Z - distance);
         }
 
         /// <summary>The game saves on a worker thread; waits for the file.</summary>

@@ -25,14 +25,9 @@ namespace AvatarPaintball.Tests
                 AvatarPaintballGame game = play.Run(GamePlay.ToPracticeRound + "wait 25\nRightTrigger 1\nwait 2\nRightTrigger 0\nwait 60\n", g =>
                     GamePlay.OnRoundFrame(g, 40, () =>
                     {
-                        // The player stands in the open facing -Z; a target waits 3 m in front of the muzzle.
-                        PlayerEntity player = g._player;
-                        player.LocalPosition = new Vector3(0, DRANOVAN.XNA.Games.AvatarPaintBall.Environment.GroundLevel, 0);
-                        player.LocalRotation = Quaternion.Identity;
-                        Vector3 tip = g._gunModels[(int)player.Gun.GunType].Bones["BarrelTip"].Transform.Translation;
-                        Vector3 muzzle = Vector3.Transform(tip + Gun.BulletSaftyOffset, player.Gun.LocalToWorld);
+                        // A target waits 3 m in front of the muzzle.
                         DummyAvatar target = g._environment._gameItems.Values.OfType<DummyAvatar>().First(d => d.IsActive);
-                        target.LocalPosition = new Vector3(muzzle.X, 0, muzzle.Z - 3);
+                        target.LocalPosition = GamePlay.AimFromOrigin(g, 3);
                         hitId = target.ID;
                     }));
 
@@ -137,6 +132,24 @@ namespace AvatarPaintball.Tests
                 Assert.EndsWith("[MenuBack]\nPractice Mode (Red)\nPlay Online (Gray)\nControls (White)\nPurchase Now (White)\nTop Players (Gray)\n", play.Output);
                 BinaryReader save = new BinaryReader(new MemoryStream(play.WaitForSaveFile()));
                 Assert.Equal(('D' << 24) + ('S' << 16) + ('T' << 8) + 'R', save.ReadInt32());
+            }
+        }
+
+        [Fact]
+        public void SigningOutDuringARoundReturnsToTheStartScreenWhereStartSignsInAgain()
+        {
+            using (GamePlay play = new GamePlay())
+            {
+                Microsoft.Xna.Framework.Net.NetworkSession practice = null;
+                // After the sign-in, Start opens the storage selector again, since the main menu has closed.
+                AvatarPaintballGame game = play.Run(GamePlay.ToPracticeRound + "SignOut\nwait 10\nStart\nwait 10\nStart\nwait 10\nA\nwait 10\n", g =>
+                    GamePlay.OnRoundFrame(g, 10, () => practice = g.CurrentNetworkSession));
+
+                string afterRound = play.Output.Substring(play.Output.IndexOf("Shoot the Targets"));
+                Assert.Contains("[StartScreen]\nVersion 1.5 (White)\nPress Start (White)\nSigned in as ", afterRound);
+                Assert.True(practice.IsDisposed);
+                Assert.Null(game.CurrentNetworkSession);
+                Assert.Same(game._mainMenu, game._menuGroup.CurrentScreen);
             }
         }
     }

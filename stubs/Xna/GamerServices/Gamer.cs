@@ -52,32 +52,34 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public sealed class SignedInGamer : Gamer
     {
-        private static SignedInGamer _local;
+        private static readonly SignedInGamer[] _profiles = new SignedInGamer[4];
 
+        private readonly PlayerIndex _playerIndex;
         private readonly GamerPrivileges _privileges = new GamerPrivileges();
         private readonly GamerPresence _presence = new GamerPresence();
 
-        private SignedInGamer(string gamertag)
+        private SignedInGamer(string gamertag, PlayerIndex playerIndex)
             : base(gamertag)
         {
+            _playerIndex = playerIndex;
         }
 
-        /// <summary>The machine's one local profile, the same object for the whole run.</summary>
-        internal static SignedInGamer Local
+        /// <summary>The machine's profile for a controller, the same object for the whole run: the user's name,
+        /// with the controller's number after it from the second on.</summary>
+        internal static SignedInGamer Profile(PlayerIndex playerIndex)
         {
-            get
+            int index = (int)playerIndex;
+            if (_profiles[index] == null)
             {
-                if (_local == null)
-                {
-                    _local = new SignedInGamer(Environment.UserName);
-                }
-                return _local;
+                string name = index == 0 ? Environment.UserName : Environment.UserName + " " + (index + 1);
+                _profiles[index] = new SignedInGamer(name, playerIndex);
             }
+            return _profiles[index];
         }
 
         public PlayerIndex PlayerIndex
         {
-            get { return PlayerIndex.One; }
+            get { return _playerIndex; }
         }
 
         public bool IsGuest
@@ -95,11 +97,16 @@ namespace Microsoft.Xna.Framework.GamerServices
             get { return _presence; }
         }
 
-        // The profile never signs out while the program runs.
-        public static event EventHandler<SignedOutEventArgs> SignedOut
+        public static event EventHandler<SignedOutEventArgs> SignedOut;
+
+        /// <summary>Signs out the profile on the controller, if any, and raises SignedOut.</summary>
+        internal static void SignOut(PlayerIndex playerIndex)
         {
-            add { }
-            remove { }
+            SignedInGamer gamer = SignedInGamers[playerIndex];
+            if (gamer != null && SignedInList.Remove(gamer) && SignedOut != null)
+            {
+                SignedOut(null, new SignedOutEventArgs(gamer));
+            }
         }
     }
 

@@ -1,10 +1,11 @@
 // Stand-in for the XNA Framework 3.1 Guide (the Xbox 360 / Xbox LIVE system overlay: sign-in, message boxes,
-// storage selector, Marketplace), written for this project from its callers. The Guide prints to standard
-// output and takes its answers from controller One.
+// storage selector, Marketplace, game invites), written for this project from its callers. The Guide prints to
+// standard output and takes its answers from controller One.
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 namespace Microsoft.Xna.Framework.GamerServices
@@ -52,14 +53,24 @@ namespace Microsoft.Xna.Framework.GamerServices
             get { return _box != null; }
         }
 
+        /// <summary>Signs in one profile per pane, on controllers One, Two, ...</summary>
         public static void ShowSignIn(int paneCount, bool onlineOnly)
         {
-            SignedInGamer gamer = SignedInGamer.Local;
-            if (!Gamer.SignedInList.Contains(gamer))
+            for (int pane = 0; pane < paneCount; pane++)
             {
-                Gamer.SignedInList.Add(gamer);
+                SignedInGamer gamer = SignedInGamer.Profile((PlayerIndex)pane);
+                if (!Gamer.SignedInList.Contains(gamer))
+                {
+                    Gamer.SignedInList.Add(gamer);
+                }
+                Console.WriteLine("Signed in as " + gamer.Gamertag);
             }
-            Console.WriteLine("Signed in as " + gamer.Gamertag);
+        }
+
+        /// <summary>Each recipient that is a signed-in profile accepts at once (see <see cref="NetworkSession"/>).</summary>
+        public static void ShowGameInvite(PlayerIndex player, IEnumerable<Gamer> recipients)
+        {
+            NetworkSession.Invite(Gamer.SignedInGamers[player], recipients);
         }
 
         public static void ShowMarketplace(PlayerIndex player)
@@ -144,6 +155,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         internal static void Reset()
         {
             Gamer.SignedInList.Clear();
+            NetworkSession.Reset();
             _callbacks.Clear();
             _box = null;
             _previousButtons = 0;

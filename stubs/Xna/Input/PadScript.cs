@@ -4,13 +4,15 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using Microsoft.Xna.Framework.GamerServices;
 
 namespace Microsoft.Xna.Framework.Input
 {
     /// <summary>
     /// Controller One's input: one line per frame. A button name presses it for that frame; "Left x y" / "Right x y"
-    /// hold a thumbstick, "LeftTrigger v" / "RightTrigger v" a trigger; "wait N" lets N frames pass; blank lines and
-    /// "# ..." are skipped. Paced runs read in the background and take a line when one has arrived.
+    /// hold a thumbstick, "LeftTrigger v" / "RightTrigger v" a trigger; "SignOut" signs controller One's profile out;
+    /// "wait N" lets N frames pass; blank lines and "# ..." are skipped. Paced runs read in the background and take
+    /// a line when one has arrived.
     /// </summary>
     internal sealed class PadScript
     {
@@ -109,6 +111,9 @@ namespace Microsoft.Xna.Framework.Input
                     break;
                 case "RightTrigger":
                     GamePad.RightTrigger = Number(words[1]);
+                    break;
+                case "SignOut":
+                    SignedInGamer.SignOut(PlayerIndex.One);
                     break;
                 default:
                     if (Enum.TryParse(words[0], out button) && Enum.IsDefined(button))

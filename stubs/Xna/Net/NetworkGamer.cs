@@ -1,5 +1,5 @@
 // Stand-in for the XNA Framework 3.1 network gamers (Windows / Xbox 360 only), written for this project from its
-// callers. Every gamer of a stand-in session is local.
+// callers. A console's own gamers in a session are LocalNetworkGamers, the other consoles' plain NetworkGamers.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.GamerServices;
 

@@ -1,6 +1,8 @@
 // Stand-in for the XNA Framework 3.1 networking (system link and Xbox LIVE, Windows / Xbox 360 only), written for
-// this project from its callers. A session lives inside this one process: there are no other machines to find or
-// join, and every gamer of a session is local.
+// this project from its callers. There are no other machines: the consoles of a session are in this one process, and
+// each NetworkSession object is one console's view of it. Create publishes a session, Find lists the open ones, Join
+// gives the joining console its own view, and an invitation is accepted at once. Update announces the gamers who
+// joined and left and the end of the session, then delivers the packets. No sockets, no threads.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -93,19 +95,39 @@ namespace Microsoft.Xna.Framework.Net
             get { return _values[index]; }
             set { _values[index] = value; }
         }
+
+        /// <summary>Each property set in the search has the same value here.</summary>
+        internal bool Matches(NetworkSessionProperties search)
+        {
+            for (int i = 0; i < _values.Length; i++)
+            {
+                if (search[i] != null && search[i] != _values[i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
     }
 
     public sealed class AvailableNetworkSession
     {
-        private AvailableNetworkSession()
+        internal AvailableNetworkSession(NetworkSession.Link link, List<SignedInGamer> localGamers)
         {
+            Link = link;
+            LocalGamers = localGamers;
         }
+
+        internal NetworkSession.Link Link { get; private set; }
+
+        /// <summary>The searching console's gamers, who join.</summary>
+        internal List<SignedInGamer> LocalGamers { get; private set; }
     }
 
     public sealed class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
     {
-        internal AvailableNetworkSessionCollection()
-            : base(new List<AvailableNetworkSession>())
+        internal AvailableNetworkSessionCollection(IList<AvailableNetworkSession> sessions)
+            : base(sessions)
         {
         }
 
@@ -120,33 +142,65 @@ namespace Microsoft.Xna.Framework.Net
     {
         #region Private Fields
 
+        /// <summary>A session as every console sees it: the views of it, its gamers (each the local gamer of the
+        /// view that holds it), and the host's view.</summary>
+        internal sealed class Link
+        {
+            public readonly List<NetworkSession> Views = new List<NetworkSession>();
+            public readonly List<LocalNetworkGamer> Gamers = new List<LocalNetworkGamer>();
+            public NetworkSession Host;
+            public NetworkSessionProperties Properties;
+            public int MaxGamers;
+            public int NextId;
+            public bool Ended;
+
+            public bool IsOpen
+            {
+                get { return !Ended && Gamers.Count < MaxGamers; }
+            }
+        }
+
         private sealed class Packet
         {
-            public LocalNetworkGamer Sender;
+            public byte SenderId;
             public byte[] Data;
         }
 
+        private static readonly List<Link> _links = new List<Link>();
+        private static readonly Dictionary<SignedInGamer, Link> _invites = new Dictionary<SignedInGamer, Link>();
+
+        private readonly Link _link;
         private readonly List<NetworkGamer> _allGamers = new List<NetworkGamer>();
         private readonly List<LocalNetworkGamer> _localGamers = new List<LocalNetworkGamer>();
         private readonly GamerCollection<NetworkGamer> _allGamersCollection;
         private readonly GamerCollection<LocalNetworkGamer> _localGamersCollection;
-        private readonly Queue<NetworkGamer> _joined = new Queue<NetworkGamer>();
+        private readonly Queue<Action> _events = new Queue<Action>();
         private readonly Queue<Packet> _packets = new Queue<Packet>();
-        private readonly int _maxGamers;
 
         #endregion
 
-        private NetworkSession(IEnumerable<SignedInGamer> localGamers, int maxGamers)
+        /// <summary>A console's view: the gamers already in the session are announced first, then its own, which
+        /// every other view announces too.</summary>
+        private NetworkSession(Link link, IEnumerable<SignedInGamer> localGamers)
         {
             _allGamersCollection = new GamerCollection<NetworkGamer>(_allGamers);
             _localGamersCollection = new GamerCollection<LocalNetworkGamer>(_localGamers);
-            _maxGamers = maxGamers;
+            _link = link;
+            foreach (LocalNetworkGamer member in link.Gamers)
+            {
+                _events.Enqueue(() => Announce(member));
+            }
+            link.Views.Add(this);
             foreach (SignedInGamer signedInGamer in localGamers)
             {
-                LocalNetworkGamer gamer = new LocalNetworkGamer(this, signedInGamer, (byte)_allGamers.Count);
+                LocalNetworkGamer gamer = new LocalNetworkGamer(this, signedInGamer, (byte)link.NextId++);
                 _allGamers.Add(gamer);
                 _localGamers.Add(gamer);
-                _joined.Enqueue(gamer);
+                link.Gamers.Add(gamer);
+                foreach (NetworkSession view in link.Views)
+                {
+                    view._events.Enqueue(() => view.Announce(gamer));
+                }
             }
         }
 
@@ -164,13 +218,13 @@ namespace Microsoft.Xna.Framework.Net
 
         public int MaxGamers
         {
-            get { return _maxGamers; }
+            get { return _link.MaxGamers; }
         }
 
-        /// <summary>The session was created here, so this machine hosts it.</summary>
+        /// <summary>This console created the session.</summary>
         public bool IsHost
         {
-            get { return true; }
+            get { return _link.Host == this; }
         }
 
         public bool IsDisposed { get; private set; }
@@ -181,24 +235,11 @@ namespace Microsoft.Xna.Framework.Net
 
         public event EventHandler<GamerJoinedEventArgs> GamerJoined;
 
-        // Nobody leaves and no session ends inside one process; invites never arrive.
-        public event EventHandler<GamerLeftEventArgs> GamerLeft
-        {
-            add { }
-            remove { }
-        }
+        public event EventHandler<GamerLeftEventArgs> GamerLeft;
 
-        public event EventHandler<NetworkSessionEndedEventArgs> SessionEnded
-        {
-            add { }
-            remove { }
-        }
+        public event EventHandler<NetworkSessionEndedEventArgs> SessionEnded;
 
-        public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted
-        {
-            add { }
-            remove { }
-        }
+        public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
 
         #endregion
 
@@ -220,49 +261,115 @@ namespace Microsoft.Xna.Framework.Net
             return null;
         }
 
-        /// <summary>Raises GamerJoined for the gamers not yet announced, then delivers the packets sent before this call.</summary>
+        /// <summary>Raises the joins, leaves and end that happened since the last call, in order, then delivers
+        /// the packets sent before this call.</summary>
         public void Update()
         {
             int packetCount = _packets.Count;
-            while (_joined.Count > 0)
+            while (_events.Count > 0)
             {
-                NetworkGamer gamer = _joined.Dequeue();
-                if (GamerJoined != null)
-                {
-                    GamerJoined(this, new GamerJoinedEventArgs(gamer));
-                }
+                _events.Dequeue()();
             }
-            for (; packetCount > 0; packetCount--)
+            for (; packetCount > 0 && !IsDisposed; packetCount--)
             {
                 Packet packet = _packets.Dequeue();
+                NetworkGamer sender = FindGamerById(packet.SenderId);
                 foreach (LocalNetworkGamer gamer in _localGamers)
                 {
-                    gamer.Deliver(packet.Data, packet.Sender);
+                    gamer.Deliver(packet.Data, sender);
                 }
             }
         }
 
-        internal void Send(byte[] data, LocalNetworkGamer sender)
+        /// <summary>A gamer is announced once: another console's gets this view's own NetworkGamer.</summary>
+        private void Announce(LocalNetworkGamer member)
         {
-            _packets.Enqueue(new Packet { Sender = sender, Data = data });
+            NetworkGamer gamer = FindGamerById(member.Id);
+            if (gamer == null)
+            {
+                gamer = new NetworkGamer(this, member.Gamertag, member.Id);
+                _allGamers.Add(gamer);
+            }
+            if (GamerJoined != null)
+            {
+                GamerJoined(this, new GamerJoinedEventArgs(gamer));
+            }
         }
 
+        private void Leave(byte gamerId)
+        {
+            NetworkGamer gamer = FindGamerById(gamerId);
+            if (gamer != null && _allGamers.Remove(gamer) && GamerLeft != null)
+            {
+                GamerLeft(this, new GamerLeftEventArgs(gamer));
+            }
+        }
+
+        private void End()
+        {
+            if (SessionEnded != null)
+            {
+                SessionEnded(this, new NetworkSessionEndedEventArgs(NetworkSessionEndReason.HostEndedSession));
+            }
+        }
+
+        /// <summary>The bytes go to every view of the session, the sender's own included.</summary>
+        internal void Send(byte[] data, LocalNetworkGamer sender)
+        {
+            Packet packet = new Packet { SenderId = sender.Id, Data = data };
+            foreach (NetworkSession view in _link.Views)
+            {
+                view._packets.Enqueue(packet);
+            }
+        }
+
+        /// <summary>Leaves the session: the other views lose this console's gamers, or, when it hosts, the session ends.</summary>
         public void Dispose()
         {
+            if (IsDisposed)
+            {
+                return;
+            }
             IsDisposed = true;
+            _events.Clear();
             _packets.Clear();
-            _joined.Clear();
+            _link.Views.Remove(this);
+            bool hostLeft = _link.Host == this;
+            if (hostLeft)
+            {
+                _link.Ended = true;
+                _links.Remove(_link);
+            }
+            foreach (LocalNetworkGamer gamer in _localGamers)
+            {
+                _link.Gamers.Remove(gamer);
+            }
+            foreach (NetworkSession view in _link.Views)
+            {
+                if (hostLeft)
+                {
+                    view._events.Enqueue(view.End);
+                    continue;
+                }
+                foreach (LocalNetworkGamer gamer in _localGamers)
+                {
+                    view._events.Enqueue(() => view.Leave(gamer.Id));
+                }
+            }
         }
 
         #endregion
 
-        #region Create, Find and Join
+        #region Create, Find, Join and Invite
 
         public static IAsyncResult BeginCreate(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers,
             int maxGamers, int privateGamerSlots, NetworkSessionProperties sessionProperties, AsyncCallback callback,
             object asyncState)
         {
-            return GamerAsyncResult.Completed(new NetworkSession(localGamers, maxGamers), callback, asyncState);
+            Link link = new Link { MaxGamers = maxGamers, Properties = sessionProperties };
+            link.Host = new NetworkSession(link, localGamers);
+            _links.Add(link);
+            return GamerAsyncResult.Completed(link.Host, callback, asyncState);
         }
 
         public static NetworkSession EndCreate(IAsyncResult result)
@@ -270,10 +377,21 @@ namespace Microsoft.Xna.Framework.Net
             return (NetworkSession)((GamerAsyncResult)result).End();
         }
 
+        /// <summary>The open sessions whose properties match the search, but for those the searchers are in.</summary>
         public static IAsyncResult BeginFind(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers,
             NetworkSessionProperties searchProperties, AsyncCallback callback, object asyncState)
         {
-            return GamerAsyncResult.Completed(new AvailableNetworkSessionCollection(), callback, asyncState);
+            List<SignedInGamer> searchers = new List<SignedInGamer>(localGamers);
+            List<AvailableNetworkSession> found = new List<AvailableNetworkSession>();
+            foreach (Link link in _links)
+            {
+                if (link.IsOpen && link.Properties.Matches(searchProperties) &&
+                    !link.Gamers.Exists(gamer => searchers.Contains(gamer.SignedInGamer)))
+                {
+                    found.Add(new AvailableNetworkSession(link, searchers));
+                }
+            }
+            return GamerAsyncResult.Completed(new AvailableNetworkSessionCollection(found), callback, asyncState);
         }
 
         public static AvailableNetworkSessionCollection EndFind(IAsyncResult result)
@@ -284,8 +402,7 @@ namespace Microsoft.Xna.Framework.Net
         public static IAsyncResult BeginJoin(AvailableNetworkSession availableSession, AsyncCallback callback,
             object asyncState)
         {
-            return GamerAsyncResult.Failed(new NetworkSessionJoinException("The session is not available."),
-                callback, asyncState);
+            return Join(availableSession.Link, availableSession.LocalGamers, callback, asyncState);
         }
 
         public static NetworkSession EndJoin(IAsyncResult result)
@@ -293,16 +410,69 @@ namespace Microsoft.Xna.Framework.Net
             return (NetworkSession)((GamerAsyncResult)result).End();
         }
 
+        /// <summary>Joins the session that one of the gamers has accepted an invitation to.</summary>
         public static IAsyncResult BeginJoinInvited(IEnumerable<SignedInGamer> localGamers, AsyncCallback callback,
             object asyncState)
         {
-            return GamerAsyncResult.Failed(new NetworkSessionJoinException("There is no invitation to accept."),
-                callback, asyncState);
+            Link link = null;
+            foreach (SignedInGamer gamer in localGamers)
+            {
+                if (_invites.Remove(gamer, out link))
+                {
+                    break;
+                }
+            }
+            return Join(link, localGamers, callback, asyncState);
         }
 
         public static NetworkSession EndJoinInvited(IAsyncResult result)
         {
             return (NetworkSession)((GamerAsyncResult)result).End();
+        }
+
+        private static IAsyncResult Join(Link link, IEnumerable<SignedInGamer> localGamers, AsyncCallback callback,
+            object asyncState)
+        {
+            if (link == null || !link.IsOpen)
+            {
+                return GamerAsyncResult.Failed(new NetworkSessionJoinException("The session cannot be joined."),
+                    callback, asyncState);
+            }
+            return GamerAsyncResult.Completed(new NetworkSession(link, localGamers), callback, asyncState);
+        }
+
+        /// <summary>Each recipient that is a signed-in profile accepts the inviter's session at once: InviteAccepted
+        /// is raised at the next Guide update.</summary>
+        internal static void Invite(SignedInGamer inviter, IEnumerable<Gamer> recipients)
+        {
+            Link link = _links.Find(l => l.Gamers.Exists(gamer => gamer.SignedInGamer == inviter));
+            if (link == null)
+            {
+                return;
+            }
+            foreach (Gamer recipient in recipients)
+            {
+                SignedInGamer profile = recipient as SignedInGamer;
+                if (profile != null && Gamer.SignedInList.Contains(profile))
+                {
+                    _invites[profile] = link;
+                    GamerAsyncResult.Completed(null, result =>
+                    {
+                        if (InviteAccepted != null)
+                        {
+                            InviteAccepted(null, new InviteAcceptedEventArgs(profile));
+                        }
+                    }, null);
+                }
+            }
+        }
+
+        /// <summary>A new console: no sessions, invitations or listeners from before.</summary>
+        internal static void Reset()
+        {
+            _links.Clear();
+            _invites.Clear();
+            InviteAccepted = null;
         }
 
         #endregion

@@ -2008,15 +2008,13 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             { return Gamer.SignedInGamers[_startScreen.SelectedPlayer]; }
         }
 
-        void SaveThread( object state )
+        void SaveThread( StorageDevice device, byte[] data )
         {
-            var data = ( byte[] )state;
-
             try
             {
-                lock ( this._storageDevice )
+                lock ( device )
                 {
-                    using ( var cont = _storageDevice.OpenContainer( "AvatarPaintBall" ) )
+                    using ( var cont = device.OpenContainer( "AvatarPaintBall" ) )
                     {
                         var file = Path.Combine( cont.Path, "savegame.sav" );
                         using ( var fileStream = File.Open( file, FileMode.OpenOrCreate ) )
@@ -2059,7 +2057,9 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                         return;
                     }
 
-                    System.Threading.ThreadPool.QueueUserWorkItem( SaveThread, buffer );
+                    // The device is dropped when the main menu closes, perhaps before the save runs.
+                    var device = _storageDevice;
+                    System.Threading.ThreadPool.QueueUserWorkItem( state => SaveThread( device, buffer ) );
                 }
             }
             catch
