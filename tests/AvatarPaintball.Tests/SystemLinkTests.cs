@@ -131,13 +131,13 @@ namespace AvatarPaintball.Tests
                     // The first shot meets the shield, the second the newcomer.
                     GamePlay.OnRoundFrame(g, 30, () =>
                     {
-                        seen.Add("shield on " + score(g));
+                        seen.Add("aimed " + score(g));
                         newcomer.LocalPosition = GamePlay.AimFromOrigin(g, 3);
                         newcomer.GiveShieldPowerUp();
                     });
                     GamePlay.OnRoundFrame(g, 80, () =>
                     {
-                        seen.Add("shield off " + score(g));
+                        seen.Add("ricocheted " + score(g));
                         newcomer.ClearPowerUps();
                         newcomer.LocalPosition = GamePlay.AimFromOrigin(g, 3);
                     });
@@ -160,7 +160,7 @@ namespace AvatarPaintball.Tests
 
                 Assert.Equal(new[]
                 {
-                    "targets 15", "targets 0", "shield on 0 0 50 True", "shield off 0 0 49 True", "hit 1 20 48 False",
+                    "targets 15", "targets 0", "aimed 0 0 50 True", "ricocheted 0 0 49 True", "hit 1 20 48 False",
                     "defeated True", "teleported True True 1",
                 }, seen);
                 Assert.Contains(name + " Has Joined (White)", play.Output);

@@ -152,11 +152,10 @@ namespace Microsoft.Xna.Framework.Net
             public NetworkSessionProperties Properties;
             public int MaxGamers;
             public int NextId;
-            public bool Ended;
 
             public bool IsOpen
             {
-                get { return !Ended && Gamers.Count < MaxGamers; }
+                get { return !Host.IsDisposed && Gamers.Count < MaxGamers; }
             }
         }
 
@@ -337,7 +336,6 @@ namespace Microsoft.Xna.Framework.Net
             bool hostLeft = _link.Host == this;
             if (hostLeft)
             {
-                _link.Ended = true;
                 _links.Remove(_link);
             }
             foreach (LocalNetworkGamer gamer in _localGamers)
