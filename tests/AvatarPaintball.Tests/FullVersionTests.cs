@@ -147,6 +147,8 @@ namespace AvatarPaintball.Tests
                     GamePlay.OnRoundFrame(g, 600, () =>
                     {
                         seen.Add(string.Format("after {0} {1} {2} {3}", p.SpeedMult, p.AccuracyMult, bubble(), p.Visible));
+                        // Off the spawn point the round put the player on: the teleport may pick that one again.
+                        p.LocalPosition = new Vector3(0, p.LocalPosition.Y, 0);
                         beforeTeleport = p.LocalPosition;
                         Drop(g, GameItemTypes.PowerUpTeleport);
                     });
