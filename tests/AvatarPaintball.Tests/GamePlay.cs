@@ -118,9 +118,17 @@ namespace AvatarPaintball.Tests
             {
                 Game.Dispose();
             }
-            if (Directory.Exists(StorageFolder))
+            // A save may still be writing on its worker thread.
+            for (int attempt = 1; Directory.Exists(StorageFolder); attempt++)
             {
-                Directory.Delete(StorageFolder, true);
+                try
+                {
+                    Directory.Delete(StorageFolder, true);
+                }
+                catch (IOException) when (attempt < 20)
+                {
+                    Thread.Sleep(50);
+                }
             }
         }
     }

@@ -8,8 +8,12 @@ namespace Microsoft.Xna.Framework.Storage
 {
     public sealed class StorageDevice
     {
+        private readonly string _root;
+
+        /// <summary>The device's folder is fixed when it is chosen.</summary>
         internal StorageDevice()
         {
+            _root = Root;
         }
 
         private static string Root
@@ -31,12 +35,12 @@ namespace Microsoft.Xna.Framework.Storage
 
         public long FreeSpace
         {
-            get { return new DriveInfo(Root).AvailableFreeSpace; }
+            get { return new DriveInfo(_root).AvailableFreeSpace; }
         }
 
         public StorageContainer OpenContainer(string titleName)
         {
-            string path = System.IO.Path.Combine(Root, titleName);
+            string path = System.IO.Path.Combine(_root, titleName);
             Directory.CreateDirectory(path);
             return new StorageContainer(path);
         }
