@@ -71,6 +71,23 @@ namespace AvatarPaintball.Tests
         }
 
         [Fact]
+        public void TheStickHeldSidewaysStrafesWithoutDriftingBackwards()
+        {
+            using (GamePlay play = new GamePlay())
+            {
+                Vector3 moved = Vector3.Zero;
+                play.Run(GamePlay.ToPracticeRound + "Left 1 0\nwait 60\n", g =>
+                {
+                    GamePlay.OnRoundFrame(g, 10, () => GamePlay.AimFromOrigin(g, 0));
+                    GamePlay.OnRoundFrame(g, 40, () => moved = g._player.LocalPosition);
+                });
+
+                Assert.InRange(moved.X, 1f, 3f);
+                Assert.Equal(0f, moved.Z, 3);
+            }
+        }
+
+        [Fact]
         public void RoundEndsAfterItsLengthSavesTheScoresAndTheNextRunLoadsThem()
         {
             using (GamePlay play = new GamePlay())

@@ -113,7 +113,7 @@ namespace AvatarPaintball.Tests
                 Func<AvatarPaintballGame, string> score = g => string.Format("{0} {1} {2} {3}",
                     g._player.Stats.Kills, g._player.Points, g._player.Gun.Ammo, newcomer.IsActive);
                 AvatarPaintballGame game = play.Run(GamePlay.ToMainMenu + "DPadDown\nwait 3\nA\nwait 1250\n" +
-                    "RightTrigger 1\nwait 2\nRightTrigger 0\nwait 60\nRightTrigger 1\nwait 2\nRightTrigger 0\nwait 400\n", g =>
+                    "RightTrigger 1\nwait 2\nRightTrigger 0\nwait 60\nRightTrigger 1\nwait 2\nRightTrigger 0\nwait 420\n", g =>
                 {
                     other = new OtherConsole(g);
                     GamePlay.OnRoundFrame(g, 10, () =>
@@ -154,6 +154,12 @@ namespace AvatarPaintball.Tests
                         Vector3 at = g._player.LocalPosition;
                         seen.Add(string.Format("teleported {0} {1} {2}", g._spawnPoints.Any(p => p.X == at.X && p.Z == at.Z),
                             g._player.IsActive, newcomer.Stats.Kills));
+                        // The other console sends its score, kills included, as a console does when a gamer joins.
+                        ScoreMessage.Send(other.Gamer, newcomer);
+                    });
+                    GamePlay.OnRoundFrame(g, 410, () =>
+                    {
+                        seen.Add("scored " + newcomer.Stats.Kills);
                         other.Session.Dispose();
                     });
                 });
@@ -161,7 +167,7 @@ namespace AvatarPaintball.Tests
                 Assert.Equal(new[]
                 {
                     "targets 15", "targets 0", "aimed 0 0 50 True", "ricocheted 0 0 49 True", "hit 1 20 48 False",
-                    "defeated True", "teleported True True 1",
+                    "defeated True", "teleported True True 1", "scored 1",
                 }, seen);
                 Assert.Contains(name + " Has Joined (White)", play.Output);
                 Assert.Contains(other.Received.OfType<GameStateMessage>(), m => m.Sender.IsHost);

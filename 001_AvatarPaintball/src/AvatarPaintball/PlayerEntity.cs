@@ -58,7 +58,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
         private static SmokePuffEffect _whitePuffEffect = new SmokePuffEffect();
         private static DustWaveEffect _dustWaveEffect = new DustWaveEffect();
         private static StarEffect _starEffect = new StarEffect();
-        private static TimeSpan _footStepTimer = TimeSpan.Zero;
+        private TimeSpan _footStepTimer = TimeSpan.Zero;
         public bool IsMoving { get { return _isMoveing; } }
         public bool IsRunning { get { return _isRunning; } }
         ParticleEmitter _dustEmitter;
@@ -269,7 +269,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             float forwardSpeed = 4.0f;
             if (walkAmountMag < 0.8f)
             {
-                float scaler = (walkAmountMag - 0.1f) / 0.4f;
+                float scaler = Math.Max(0f, (walkAmountMag - 0.1f) / 0.4f);
                 if (walkAmount < 0)
                 {
                     zVelot = scaler * (0.947f);

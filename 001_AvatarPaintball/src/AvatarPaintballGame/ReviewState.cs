@@ -16,7 +16,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
         public override void Update(GameTime gameTime)
         {
             this.reviewTime -= gameTime.ElapsedGameTime;
-            if (this.reviewTime <= TimeSpan.Zero && Game._player.Gamer.IsHost)
+            if (this.reviewTime <= TimeSpan.Zero && Game._player.Gamer != null && Game._player.Gamer.IsHost)
             {
                 Game.StartRound();
                 Game.SendGameState();

@@ -69,7 +69,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Screens
 
             DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Rank", new Vector2(x, y), Color.Orange, Color.Black, 2);
             DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Player", new Vector2(x + widths[0], y), Color.Orange, Color.Black, 2);
-            DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Score", new Vector2(x + widths[1], y), Color.Orange, Color.Black, 2);
+            DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Score", new Vector2(x + widths[0] + widths[1], y), Color.Orange, Color.Black, 2);
             y += _UIFont.LineSpacing;
 
             int scoresToShow = Math.Min(16,_game.HighScores.Scores.Count);
@@ -93,7 +93,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Screens
                         isMe ? Color.Red : Color.White, Color.Black, 2);
                     //Score
                     DrawingTools.DrawOutlinedText(spriteBatch, _UIFont,
-                        stats.TotalPoints.ToString(), new Vector2(x + widths[1], y),
+                        stats.TotalPoints.ToString(), new Vector2(x + widths[0] + widths[1], y),
                         isMe ? Color.Red : Color.White, Color.Black, 2);
 
                     y += _UIFont.LineSpacing;
@@ -111,7 +111,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Screens
                     Color.Red, Color.Black, 2);
                 //Score
                 DrawingTools.DrawOutlinedText(spriteBatch, _UIFont,
-                     _game._player.Stats.TotalPoints.ToString(), new Vector2(x + widths[1], y),
+                     _game._player.Stats.TotalPoints.ToString(), new Vector2(x + widths[0] + widths[1], y),
                     Color.Red, Color.Black, 2);
                
 

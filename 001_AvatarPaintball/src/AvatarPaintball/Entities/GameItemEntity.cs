@@ -134,6 +134,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                             }
                         }
                     }
+                    DoActive(gameTime);
 
                     break;
                 case States.Die:

@@ -172,6 +172,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             if (_noCollideFrame)
             {
                 _noCollideFrame = false;
+                return;
             }
 
             Entity collidedEntity = null;

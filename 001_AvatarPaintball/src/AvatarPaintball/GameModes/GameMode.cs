@@ -69,7 +69,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.GameModes
 
         public virtual void Update(GameTime gameTime)
         {
-            if (TimeRemaining < TimeSpan.FromSeconds(18.5f))
+            if (IsTimed && TimeRemaining < TimeSpan.FromSeconds(18.5f))
             {
                 if (AvatarPaintballGame.Instance._heartBeat == null
                     || !AvatarPaintballGame.Instance._heartBeat.IsPlaying)

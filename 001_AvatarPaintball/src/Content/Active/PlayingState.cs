@@ -18,7 +18,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             
             if (Game._gameMode.GameComplete)
             {
-                if (Game._player.Gamer.IsHost)
+                if (Game._player.Gamer != null && Game._player.Gamer.IsHost)
                 {
                     Game.EndRound();
                     Game.SendGameState();

@@ -553,7 +553,15 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
         private void OnEndFind( IAsyncResult result )
         {
-            _currentConnectInfo.SessionCollection = NetworkSession.EndFind( result );
+            try
+            {
+                _currentConnectInfo.SessionCollection = NetworkSession.EndFind( result );
+            }
+            catch ( Exception )
+            {
+                // A failed search ends as a cancelled one does.
+                CurrentNetworkState = NetworkConnectionState.Canceling;
+            }
             if ( CurrentNetworkState == NetworkConnectionState.Canceling )
             {
                 CurrentNetworkState = NetworkConnectionState.Idle;
@@ -561,6 +569,9 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                 {
                     _menuGroup.PopScreen();
                 }
+
+                _currentConnectInfo.Dispose();
+                _currentConnectInfo = null;
             }
             else
             {

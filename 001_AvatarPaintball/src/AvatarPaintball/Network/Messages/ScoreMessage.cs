@@ -25,7 +25,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Network.Messages
             if (Instance == null)
                 Instance = new ScoreMessage();
 
-            Instance.totalKills = 0;
+            Instance.totalKills = player.Stats.Kills;
             Instance.totalPoints = player.Stats.TotalPoints;
             
             Instance.points = player.Points;
