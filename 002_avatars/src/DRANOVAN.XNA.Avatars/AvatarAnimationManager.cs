@@ -523,7 +523,10 @@ namespace DRANOVAN.XNA.Avatars
         {
             Queue<AvatarAnimator>[] queues = animation.IsMale ? maleQueues : femaleQueues;
             var queue = queues[(int)animation.AnimationID];
-            queue.Enqueue(animation);
+            lock (queue)
+            {
+                queue.Enqueue(animation);
+            }
 
         }
         #endregion
