@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using DRANOVAN.XNA.Drawing;
 using DRANOVAN.XNA.Games;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace AvatarPaintball.Tests
 {
     /// <summary>
-    /// The scene graph's update pass: motion, the collision pass after it, and the action queue.
+    /// The scene graph's update pass: motion, the collision pass after it, and the action queue; its draw passes.
     /// </summary>
     public class SceneTests
     {
@@ -159,6 +160,36 @@ namespace AvatarPaintball.Tests
             actor.ResetActions();
             RunFrames(scene, 2);
             Assert.Equal(10, actor.Log.Count);
+        }
+
+        private sealed class BlendProbe : Entity
+        {
+            public readonly List<bool> Blending = new List<bool>();
+
+            public override void Draw(GraphicsDevice device, GameTime gameTime, Matrix view, Matrix projection)
+            {
+                Blending.Add(device.RenderState.AlphaBlendEnable);
+            }
+        }
+
+        [Fact]
+        public void TheAlphaSortedPassBlendsAndTheOpaquePassDoesNot()
+        {
+            using (GamePlay play = new GamePlay())
+            {
+                BlendProbe opaque = new BlendProbe();
+                BlendProbe transparent = new BlendProbe { AlphaSort = true };
+                play.Run(GamePlay.ToPracticeRound + "wait 5\n", g => GamePlay.OnRoundFrame(g, 1, () =>
+                {
+                    g._gameScreen.Scene.Children.Add(opaque);
+                    g._gameScreen.Scene.Children.Add(transparent);
+                }));
+
+                Assert.NotEmpty(opaque.Blending);
+                Assert.DoesNotContain(true, opaque.Blending);
+                Assert.NotEmpty(transparent.Blending);
+                Assert.DoesNotContain(false, transparent.Blending);
+            }
         }
     }
 }

@@ -158,7 +158,7 @@ namespace DRANOVAN.XNA.Drawing
             renderState.DepthBufferEnable = true;
             renderState.DepthBufferWriteEnable = !alphaPass;
             renderState.CullMode = CullMode.CullCounterClockwiseFace;
-            renderState.AlphaBlendEnable = false;
+            renderState.AlphaBlendEnable = alphaPass;
             renderState.AlphaTestEnable = false;
             renderState.SourceBlend = Blend.SourceAlpha;
             renderState.DestinationBlend = Blend.InverseSourceAlpha;
