@@ -85,6 +85,19 @@ namespace AvatarPaintball.Tests
         }
 
         [Fact]
+        public void CancellingPlayOnlineWhileItHostsReturnsToTheMenu()
+        {
+            using (GamePlay play = new GamePlay())
+            {
+                // B lands while the session it hosts is being created.
+                AvatarPaintballGame game = play.Run(GamePlay.ToMainMenu + "DPadDown\nwait 3\nA\nB\nwait 60\n");
+
+                Assert.Null(game.CurrentNetworkSession);
+                Assert.Same(game._mainMenu, game._menuGroup.CurrentScreen);
+            }
+        }
+
+        [Fact]
         public void GunsUnlockByPointsAndTheGunInUseIsSavedAndRestored()
         {
             using (GamePlay play = new GamePlay())

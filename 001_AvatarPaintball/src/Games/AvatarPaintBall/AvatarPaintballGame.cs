@@ -441,7 +441,11 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             {
                 this.OnJoinGameEnd( success );
 
-                CurrentNetworkSession.StartGame();
+                // A cancel or a failed start has already left the session.
+                if ( CurrentNetworkSession != null )
+                {
+                    CurrentNetworkSession.StartGame();
+                }
             }
             else if ( this._menuGroup.CurrentScreen == _joinScreen )
             {
