@@ -1,8 +1,8 @@
 namespace DRANOVAN.XNA.Games.AvatarPaintBall
 {
-    // XNA Drawing types are ambiguous so we will refer to them explicitly when used.
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.GamerServices;
+    using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Net;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Audio;
@@ -29,13 +29,6 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
     using System.Collections.Generic;
 
     using Enumerable = System.Linq.Enumerable;
-    using XColor = Microsoft.Xna.Framework.Graphics.Color;
-    using XModel = Microsoft.Xna.Framework.Graphics.Model;
-    using XTexture = Microsoft.Xna.Framework.Graphics.Texture2D;
-    using XRectangle = Microsoft.Xna.Framework.Rectangle;
-    using XViewport = Microsoft.Xna.Framework.Graphics.Viewport;
-    using XSpriteFont = Microsoft.Xna.Framework.Graphics.SpriteFont;
-    using XSpriteBatch = Microsoft.Xna.Framework.Graphics.SpriteBatch;
 
     using DRANOVAN.XNA.Security;
 
@@ -150,15 +143,15 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
         public Environment _environment = null;
 
-        public List<XModel> _gunModels = new List<XModel>();
+        public List<Model> _gunModels = new List<Model>();
 
-        public List<XModel> _powerUpModels = new List<XModel>();
+        public List<Model> _powerUpModels = new List<Model>();
 
         public Dictionary<NetworkGamer, PlayerEntity> _netPlayers = new Dictionary<NetworkGamer, PlayerEntity>();
 
-        public XModel _shadowModel = null;
-        public XModel _praxisModel = null;
-        public XModel _shieldBubbleModel = null;
+        public Model _shadowModel = null;
+        public Model _praxisModel = null;
+        public Model _shieldBubbleModel = null;
 
         public DRANOVAN.XNA.Drawing.UI.SceneScreen _gameScreen = new DRANOVAN.XNA.Drawing.UI.SceneScreen( true, false );
         public MenuScreen _mainMenu = new MenuScreen( false );
@@ -169,10 +162,10 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
         public AudioListener Listener = new AudioListener();
 
-        public XSpriteBatch _spriteBatch;
-        public XSpriteFont _gameFont;
-        public XSpriteFont _consoleFont;
-        public XSpriteFont _UIFont;
+        public SpriteBatch _spriteBatch;
+        public SpriteFont _gameFont;
+        public SpriteFont _consoleFont;
+        public SpriteFont _UIFont;
 
         public GameMode _gameMode = null;
 
@@ -192,33 +185,33 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
         public Screen _adScreen = null;
         public Screen _controlsScreen = null;
 
-        public XColor[] _paintColors = new XColor[16] 
+        public Color[] _paintColors = new Color[16] 
         {
-            XColor.Lime,
-            XColor.Magenta,
-            XColor.Yellow,
-            XColor.Cyan,
-            XColor.Blue,
-            XColor.Red,
-            XColor.Purple,
-            XColor.HotPink,
-            XColor.YellowGreen,
-            XColor.Olive,
-            XColor.OrangeRed,
-            XColor.White,
-            XColor.Gray,
-            XColor.SeaGreen,
-            XColor.Gold,
-            XColor.Black
+            Color.Lime,
+            Color.Magenta,
+            Color.Yellow,
+            Color.Cyan,
+            Color.Blue,
+            Color.Red,
+            Color.Purple,
+            Color.HotPink,
+            Color.YellowGreen,
+            Color.Olive,
+            Color.OrangeRed,
+            Color.White,
+            Color.Gray,
+            Color.SeaGreen,
+            Color.Gold,
+            Color.Black
         };
 
         public bool PracticeMode = false;
 
         public HighScoreManager HighScores = new HighScoreManager();
 
-        public XTexture _startImage = null;
+        public Texture2D _startImage = null;
 
-        public XTexture _menuLogo = null;
+        public Texture2D _menuLogo = null;
 
         public MenuBackgroundScreen _menuBack = null;
 
@@ -249,7 +242,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             _startScreen.BeforeDraw += this._startScreen_Drawing;
 
             _gameScreen.ProcessingPlayerInput += this._gameScreen_ProcessingPlayerInput;
-            _gameScreen.BackgroundColor = XColor.CornflowerBlue;
+            _gameScreen.BackgroundColor = Color.CornflowerBlue;
 
             _gameScreen.Updating += this._gameScreen_Updating;
 
@@ -322,23 +315,23 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                     purchaseControl = null;
                 }
 
-                highSchoresControl.Color = XColor.White;
+                highSchoresControl.Color = Color.White;
                 highSchoresControl.Text = "Top Players";
 
                 // Check to see if we can play online.
                 if ( SignedInGamer != null && SignedInGamer.Privileges.AllowOnlineSessions && !SignedInGamer.IsGuest )
                 {
-                    playOnlineControl.Color = XColor.White;
+                    playOnlineControl.Color = Color.White;
                 }
                 else
                 {
-                    playOnlineControl.Color = XColor.Gray;
+                    playOnlineControl.Color = Color.Gray;
                 }
             }
             else
             {
-                playOnlineControl.Color = XColor.Gray;
-                highSchoresControl.Color = XColor.Gray;
+                playOnlineControl.Color = Color.Gray;
+                highSchoresControl.Color = Color.Gray;
             }
 
             _player.Stats.TimeInMenu += e.GameTime.ElapsedGameTime;
@@ -869,15 +862,15 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
         private void _startScreen_Drawing( object sender, DRANOVAN.XNA.Drawing.DrawEventArgs e )
         {
-            XViewport vp = e.Device.Viewport;
-            XRectangle safeArea = vp.TitleSafeArea;
+            Viewport vp = e.Device.Viewport;
+            Rectangle safeArea = vp.TitleSafeArea;
 
             _spriteBatch.Begin();
 
             float scale = vp.Height / 1080f;
             int width = ( int )( scale * _startImage.Width );
             int x = ( vp.Width - width ) / 2;
-            _spriteBatch.Draw( _startImage, new XRectangle( x, 0, width, ( int )( _startImage.Height * scale ) ), XColor.White );
+            _spriteBatch.Draw( _startImage, new Rectangle( x, 0, width, ( int )( _startImage.Height * scale ) ), Color.White );
 
             DRANOVAN.XNA.Drawing.DrawingTools.DrawOutlinedText
             (
@@ -885,8 +878,8 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                 _consoleFont,
                 "Version 1.5",
                 new Vector2( safeArea.Left, safeArea.Top ),
-                XColor.White,
-                XColor.Black, 1
+                Color.White,
+                Color.Black, 1
             );
 
             _spriteBatch.End();
@@ -1241,25 +1234,25 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
         private void LoadPlayContent()
         {
-            _powerUpModels.Add( Content.Load<XModel>( "PaintBallPowerUp" ) );
-            _powerUpModels.Add( Content.Load<XModel>( "SpeedPowerUp" ) );
-            _powerUpModels.Add( Content.Load<XModel>( "AccuracyPowerup" ) );
-            _powerUpModels.Add( Content.Load<XModel>( "TeleportPowerup" ) );
-            _powerUpModels.Add( Content.Load<XModel>( "ShieldPowerup" ) );
-            _powerUpModels.Add( Content.Load<XModel>( "StealthPowerup" ) );
+            _powerUpModels.Add( Content.Load<Model>( "PaintBallPowerUp" ) );
+            _powerUpModels.Add( Content.Load<Model>( "SpeedPowerUp" ) );
+            _powerUpModels.Add( Content.Load<Model>( "AccuracyPowerup" ) );
+            _powerUpModels.Add( Content.Load<Model>( "TeleportPowerup" ) );
+            _powerUpModels.Add( Content.Load<Model>( "ShieldPowerup" ) );
+            _powerUpModels.Add( Content.Load<Model>( "StealthPowerup" ) );
 
-            _gunModels.Add( Content.Load<XModel>( "GunBasic" ) );
-            _gunModels.Add( Content.Load<XModel>( "Gun1" ) );
-            _gunModels.Add( Content.Load<XModel>( "Shotgun" ) );
-            _gunModels.Add( Content.Load<XModel>( "AutoGun" ) );
+            _gunModels.Add( Content.Load<Model>( "GunBasic" ) );
+            _gunModels.Add( Content.Load<Model>( "Gun1" ) );
+            _gunModels.Add( Content.Load<Model>( "Shotgun" ) );
+            _gunModels.Add( Content.Load<Model>( "AutoGun" ) );
 
             GenerateSpawnPoints();
 
             _avatarAnimations = AvatarAnimationManager.Load( Content );
 
-            _praxisModel = Content.Load<XModel>( "Praxis" );
-            _shieldBubbleModel = Content.Load<XModel>( "SheildBubble" );
-            _shadowModel = Content.Load<XModel>( "Shadow" );
+            _praxisModel = Content.Load<Model>( "Praxis" );
+            _shieldBubbleModel = Content.Load<Model>( "SheildBubble" );
+            _shadowModel = Content.Load<Model>( "Shadow" );
         }
 
         protected override void LoadContent()
@@ -1271,28 +1264,28 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             _musicCue = SoundManager.Instance.PlayInstance( "Theme" );
             _ambient = SoundManager.Instance.PlayInstance( "Birds" );
 
-            var town = Content.Load<XModel>( "TownDay" );
-            var trans = Content.Load<XModel>( "TownDayAlpha" );
+            var town = Content.Load<Model>( "TownDay" );
+            var trans = Content.Load<Model>( "TownDayAlpha" );
 
-            var col = Content.Load<XModel>( "TownDayCol" );
-            var sky = Content.Load<XModel>( "SkyBox" );
+            var col = Content.Load<Model>( "TownDayCol" );
+            var sky = Content.Load<Model>( "SkyBox" );
 
             _environment = new Environment( sky, town, trans, col );
             
-            var camPath = Content.Load<XModel>( "CameraPath1" );
+            var camPath = Content.Load<Model>( "CameraPath1" );
 
             _overheadCamera.LocalPosition = new Vector3( 20, 10, 20 );
             _overheadCamera.LookAtEntity = _environment;
 
             if ( this.GraphicsDevice.PresentationParameters.BackBufferHeight == 1080 )
             {
-                _UIFont = _gameFont = Content.Load<XSpriteFont>( "Fonts\\1080\\MenuFont" );
-                _consoleFont = Content.Load<XSpriteFont>( "Fonts\\1080\\ConsoleFont" );
+                _UIFont = _gameFont = Content.Load<SpriteFont>( "Fonts\\1080\\MenuFont" );
+                _consoleFont = Content.Load<SpriteFont>( "Fonts\\1080\\ConsoleFont" );
             }
             else
             {
-                _UIFont = _gameFont = Content.Load<XSpriteFont>( "Fonts\\720\\MenuFont" );
-                _consoleFont = Content.Load<XSpriteFont>( "Fonts\\720\\ConsoleFont" );
+                _UIFont = _gameFont = Content.Load<SpriteFont>( "Fonts\\720\\MenuFont" );
+                _consoleFont = Content.Load<SpriteFont>( "Fonts\\720\\ConsoleFont" );
             }
 
             _joinScreen = new JoinScreen();
@@ -1308,38 +1301,38 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
             _controlsScreen = new ControlsScreen( this );
 
-            _startImage = Content.Load<XTexture>( "StartScreen" );
-            _menuLogo = Content.Load<XTexture>( "MenuBack" );
+            _startImage = Content.Load<Texture2D>( "StartScreen" );
+            _menuLogo = Content.Load<Texture2D>( "MenuBack" );
 
             var practiceItem = new ButtonControl( "Practice Mode", _gameFont );
             practiceItem.ID = ( int )MainMenuItems.PracticeOffline;
-            practiceItem.Color = XColor.White;
-            practiceItem.SelectedColor = XColor.Red;
+            practiceItem.Color = Color.White;
+            practiceItem.SelectedColor = Color.Red;
             _mainMenu.Controls.Add( practiceItem );
 
             playOnlineControl = new ButtonControl( "Play Online", _gameFont );
             playOnlineControl.ID = ( int )MainMenuItems.PlayOnline;
-            playOnlineControl.Color = XColor.White;
-            playOnlineControl.SelectedColor = XColor.Red;
+            playOnlineControl.Color = Color.White;
+            playOnlineControl.SelectedColor = Color.Red;
             _mainMenu.Controls.Add( playOnlineControl );
 
 
             var controlsControl = new ButtonControl( "Controls", _gameFont );
             controlsControl.ID = ( int )MainMenuItems.Controls;
-            controlsControl.Color = XColor.White;
-            controlsControl.SelectedColor = XColor.Red;
+            controlsControl.Color = Color.White;
+            controlsControl.SelectedColor = Color.Red;
             _mainMenu.Controls.Add( controlsControl );
 
             purchaseControl = new ButtonControl( "Purchase Now", _gameFont );
             purchaseControl.ID = ( int )MainMenuItems.Purchase;
-            purchaseControl.Color = XColor.White;
-            purchaseControl.SelectedColor = XColor.Red;
+            purchaseControl.Color = Color.White;
+            purchaseControl.SelectedColor = Color.Red;
             _mainMenu.Controls.Add( purchaseControl );
 
             highSchoresControl = new ButtonControl( "Top Players", _gameFont );
             highSchoresControl.ID = ( int )MainMenuItems.Highscores;
-            highSchoresControl.Color = XColor.White;
-            highSchoresControl.SelectedColor = XColor.Red;
+            highSchoresControl.Color = Color.White;
+            highSchoresControl.SelectedColor = Color.Red;
             _mainMenu.Controls.Add( highSchoresControl );
 
             _mainMenu.BackgroundColor = null;
@@ -1408,7 +1401,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
         protected override void Initialize()
         {
-            _spriteBatch = new XSpriteBatch( GraphicsDevice );
+            _spriteBatch = new SpriteBatch( GraphicsDevice );
             base.Initialize();
         }
 
@@ -1667,7 +1660,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
         /// Get a color for a new player. Try not to use the same color twice.
         /// </summary>
         /// <returns></returns>
-        private XColor GetPaintColor()
+        private Color GetPaintColor()
         {
             for ( int x = 0; x < _paintColors.Length; x++ )
             {
@@ -1678,10 +1671,10 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             }
 
             // All colors taken.
-            return XColor.White;
+            return Color.White;
         }
 
-        private bool IsColorTaken( XColor color )
+        private bool IsColorTaken( Color color )
         {
             foreach ( var pl in _netPlayers )
             {
