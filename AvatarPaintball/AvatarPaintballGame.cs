@@ -690,7 +690,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
         {
             CurrentGameState = new ReviewState( this );
 
-            var winner = ( PlayerEntity )null;
+            PlayerEntity winner = null;
             var highScore = 0;
 
             _player.IsActive = false;

@@ -21,18 +21,18 @@ namespace DRANOVAN.XNA.Avatars
             if (reversed)
             {
                 keyframes = new List<AvatarKeyFrame>();
-                for (int i = (((CustomAvatarAnimationData)anim).Keyframes.Count - 1); i >= 0; i--)
+                for (int i = (anim.Keyframes.Count - 1); i >= 0; i--)
                 {
-                    AvatarKeyFrame keyFrame = ((CustomAvatarAnimationData)anim).Keyframes[i];
-                    keyFrame = new AvatarKeyFrame(keyFrame.Bone,((CustomAvatarAnimationData)anim).Length - keyFrame.Time, keyFrame.Transform);
+                    AvatarKeyFrame keyFrame = anim.Keyframes[i];
+                    keyFrame = new AvatarKeyFrame(keyFrame.Bone,anim.Length - keyFrame.Time, keyFrame.Transform);
                     keyframes.Add(keyFrame);
                 }
 
             }
             else
-                keyframes = ((CustomAvatarAnimationData)anim).Keyframes;
+                keyframes = anim.Keyframes;
 
-            _customAnimation = new CustomAvatarAnimationPlayer(((CustomAvatarAnimationData)anim).Name, ((CustomAvatarAnimationData)anim).Length, keyframes);
+            _customAnimation = new CustomAvatarAnimationPlayer(anim.Name, anim.Length, keyframes);
 
         }
 
@@ -45,18 +45,18 @@ namespace DRANOVAN.XNA.Avatars
             if (reversed)
             {
                 keyframes = new List<AvatarKeyFrame>();
-                for (int i = (((CustomAvatarAnimationData)anim).Keyframes.Count - 1); i >= 0; i--)
+                for (int i = (anim.Keyframes.Count - 1); i >= 0; i--)
                 {
-                    AvatarKeyFrame keyFrame = ((CustomAvatarAnimationData)anim).Keyframes[i];
-                    keyFrame = new AvatarKeyFrame(keyFrame.Bone, ((CustomAvatarAnimationData)anim).Length - keyFrame.Time, keyFrame.Transform);
+                    AvatarKeyFrame keyFrame = anim.Keyframes[i];
+                    keyFrame = new AvatarKeyFrame(keyFrame.Bone, anim.Length - keyFrame.Time, keyFrame.Transform);
                     keyframes.Add(keyFrame);
                 }
 
             }
             else
-                keyframes = ((CustomAvatarAnimationData)anim).Keyframes;
+                keyframes = anim.Keyframes;
 
-            _customAnimation = new CustomAvatarAnimationPlayer(((CustomAvatarAnimationData)anim).Name, ((CustomAvatarAnimationData)anim).Length, keyframes);
+            _customAnimation = new CustomAvatarAnimationPlayer(anim.Name, anim.Length, keyframes);
         }
 
         protected override IList<Matrix> BoneTransforms
@@ -71,7 +71,7 @@ namespace DRANOVAN.XNA.Avatars
 
         public override TimeSpan Length
         {
-            get { return ((CustomAvatarAnimationData)_customAnimation).Length - _offset; }
+            get { return _customAnimation.Length - _offset; }
         }
 
         public override TimeSpan CurrentPosition

@@ -8,7 +8,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Actions
         protected override void OnStart(Entity entity)
         {
             var player = (PlayerEntity)entity;
-            AvatarPaintballGame.Instance.TeleportToRandomSpawn((PlayerEntity)entity, true,false);
+            AvatarPaintballGame.Instance.TeleportToRandomSpawn(player, true,false);
             player.Gun.Ammo = player.Gun.MaxAmmo;
             player.IsActive = true;
 

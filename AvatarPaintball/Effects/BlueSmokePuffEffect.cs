@@ -9,7 +9,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Effects
     {
         public BlueSmokePuffEffect()
         {
-            Texture = ((Game)AvatarPaintballGame.Instance).Content.Load<Texture2D>("Smoke");
+            Texture = AvatarPaintballGame.Instance.Content.Load<Texture2D>("Smoke");
             ColorMax = Color.Blue;
             ColorMin = Color.Magenta;
             EmitterVelocitySensitivity = 0f;

@@ -9,7 +9,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Effects
     {
         public DustEffect()
         {
-            Texture = ((Game)AvatarPaintballGame.Instance).Content.Load<Texture2D>("Puff");
+            Texture = AvatarPaintballGame.Instance.Content.Load<Texture2D>("Puff");
             Gravity = new Vector3(0,0,0);
             EmmissionTime = TimeSpan.Zero;
             ColorMin = Color.White;

@@ -9,7 +9,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Effects
     {
         public SparkleBurstEffect()
         {
-            Texture = ((Game)AvatarPaintballGame.Instance).Content.Load<Texture2D>("Sparkle");
+            Texture = AvatarPaintballGame.Instance.Content.Load<Texture2D>("Sparkle");
             ColorMax = Color.White;
             ColorMin = Color.Yellow;
             DieAfterEmmision = true;

@@ -9,7 +9,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Effects
     {
         public StarEffect()
         {
-            Texture = ((Game)AvatarPaintballGame.Instance).Content.Load<Texture2D>("Star");
+            Texture = AvatarPaintballGame.Instance.Content.Load<Texture2D>("Star");
             Gravity = new Vector3(0, -10, 0);
             EmmissionTime = TimeSpan.Zero;
             ColorMin = Color.White;

@@ -40,7 +40,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Screens
             Viewport viewport = device.Viewport;
             Rectangle titleSafeArea = viewport.TitleSafeArea;
 
-            float scale = (float)viewport.Height / 1080f;
+            float scale = viewport.Height / 1080f;
             
 
             spriteBatch.Begin();

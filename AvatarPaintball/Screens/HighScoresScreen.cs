@@ -61,11 +61,11 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Screens
             totalLength += (widths[2] = _UIFont.MeasureString("999 ").X);
             
             //Center Score Board
-            float  x = ((float)screenSize.Width - totalLength)/2;
+            float  x = (screenSize.Width - totalLength)/2;
             
             spriteBatch.Begin();
 
-            float y = (float)safeArea.Top;
+            float y = safeArea.Top;
 
             DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Rank", new Vector2(x, y), Color.Orange, Color.Black, 2);
             DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, "Player", new Vector2(x + widths[0], y), Color.Orange, Color.Black, 2);

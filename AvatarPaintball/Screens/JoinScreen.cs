@@ -69,9 +69,9 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Screens
             DrawingTools.DrawOutlinedText(spriteBatch, font, text, new Vector2(titleSafeArea.Center.X - size.X / 2f, titleSafeArea.Center.Y - (size.Y/2f)), tcolor, Color.Black, 2);
 
 
-            float cscaling = ((float)viewport.Height / 1080f);
-            int ciwidth = (int)((float)cancelImage.Width * cscaling);
-            int ciheight = (int)((float)cancelImage.Height * cscaling);
+            float cscaling = (viewport.Height / 1080f);
+            int ciwidth = (int)(cancelImage.Width * cscaling);
+            int ciheight = (int)(cancelImage.Height * cscaling);
             Rectangle cancelImageRect = new Rectangle(titleSafeArea.Center.X - (ciwidth / 2), (titleSafeArea.Bottom - (ciheight + 10)), ciwidth, ciheight);
 
 
