@@ -76,7 +76,7 @@ namespace DRANOVAN.XNA.Avatars
         public void ResetInfluncedBones()
         {
             InfluencedBones.Clear();
-            for (int i = 0; i < 71; i++)
+            for (int i = 0; i < AvatarRenderer.BoneCount; i++)
 
                 InfluencedBones.Add(i);
 

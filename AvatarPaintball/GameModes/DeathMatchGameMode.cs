@@ -26,7 +26,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.GameModes
             if (shooter.Gun.GunType == Gun.GunTypes.Basic)
                 shooter.AddPoints(20);
             else
-                shooter.AddPoints(10);
+                shooter.AddPoints(PointsPerKill);
 
             base.ScoreHit(shooter, playHit);
         }

@@ -58,7 +58,7 @@ namespace AvatarPaintball.Tests
                 new AvatarKeyFrame((int)AvatarBone.RightWrist, TimeSpan.FromSeconds(1), raised)
             });
             CustomAvatarAnimator reversed = new CustomAvatarAnimator(AnimationID.Throw, clip, true, false, true);
-            Matrix[] bones = new Matrix[71];
+            Matrix[] bones = new Matrix[AvatarRenderer.BoneCount];
 
             reversed.CurrentPosition = TimeSpan.Zero;
             reversed.Apply(bones);
