@@ -14,7 +14,6 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
         public override void Draw(GraphicsDevice device, GameTime gameTime, Matrix view, Matrix projection)
         {
-            RenderState r = device.RenderState;
             device.SamplerStates[0].AddressU = TextureAddressMode.Mirror;
             device.SamplerStates[0].AddressV = TextureAddressMode.Mirror;
             device.SamplerStates[0].MagFilter = TextureFilter.Anisotropic;

@@ -54,7 +54,6 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall.Screens
 
 
             SpriteFont font = AvatarPaintballGame.Instance._gameFont;
-            SpriteFont settingsFont = AvatarPaintballGame.Instance._UIFont;
 
             string text = "Connecting, Please Wait.";
             Vector2 size = font.MeasureString(text);
