@@ -1936,27 +1936,27 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                     if ( target == _player && hadPoint )
                     {
                         // Teleport the player off the field...
-                        AnimationID ANI_losers = AnimationID.Defeat6;
+                        AnimationID defeatAnimation = AnimationID.Defeat6;
 
                         switch ( Instance._rand.Next( 4 ) )
                         {
                             case 0:
-                                ANI_losers = AnimationID.Defeat1; break;
+                                defeatAnimation = AnimationID.Defeat1; break;
                             case 1:
-                                ANI_losers = AnimationID.Defeat2;
+                                defeatAnimation = AnimationID.Defeat2;
                                 break;
                             case 2:
-                                ANI_losers = AnimationID.Defeat5;
+                                defeatAnimation = AnimationID.Defeat5;
                                 break;
                             case 3:
-                                ANI_losers = AnimationID.Defeat6; break;
+                                defeatAnimation = AnimationID.Defeat6; break;
                         }
 
                         _player.AnimationSpeed = 1.0f;
                         _player.LocalVelocity = Vector3.Zero;
                         _player.CurrentAnimations.Clear();
                         _player.ResetActions();
-                        _player.ActionQueue.Enqueue(new PlayAnimationAction(ANI_losers, true, true));
+                        _player.ActionQueue.Enqueue(new PlayAnimationAction(defeatAnimation, true, true));
                         _player.ActionQueue.Enqueue(new DRANOVAN.XNA.Games.AvatarPaintBall.Actions.TeleportAction());
                     }
                 }

@@ -175,9 +175,9 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
             if(player.IsActive)
             {
                 var ppos = player.WorldPosition;
-                foreach (KeyValuePair<int, GameItemEntity> id in _gameItems)
+                foreach (KeyValuePair<int, GameItemEntity> entry in _gameItems)
                 {
-                    GameItemEntity item = id.Value;
+                    GameItemEntity item = entry.Value;
                     if(item.Eligible(player) && item.IsActive && item.Touchable)
                     {
                         var ipos = item.WorldPosition;
@@ -215,17 +215,17 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                 return new Vector3(0, 0, 0);
             }
 
-            RectangleF E = _hull.BoundingBox; //Environment boundry
+            RectangleF bounds = _hull.BoundingBox; //Environment boundry
 
-            Vector3 Spawn = new Vector3(0, 0, 0);
+            Vector3 spawn = new Vector3(0, 0, 0);
             do
             {
-                float x = (float)(E.Width * rand.NextDouble() + E.X);
-                float z = (float)(E.Height * rand.NextDouble() + E.Y);
-                Spawn = new Vector3(x, GroundLevel, z);
-            } while (!ValidSpawnPoint(Spawn));
+                float x = (float)(bounds.Width * rand.NextDouble() + bounds.X);
+                float z = (float)(bounds.Height * rand.NextDouble() + bounds.Y);
+                spawn = new Vector3(x, GroundLevel, z);
+            } while (!ValidSpawnPoint(spawn));
 
-            return Spawn;
+            return spawn;
         }
         #endregion
 
@@ -257,8 +257,8 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
         //reconstruct 3d model as 2d polygons for fast collsion tests
         public void BuildCollisionData(Model collsionModel)
         {
-            List<Polygon2D> ShootThroughPolys = new List<Polygon2D>();
-            List<Polygon2D> ShootHitPolys = new List<Polygon2D>();
+            List<Polygon2D> shootThroughPolys = new List<Polygon2D>();
+            List<Polygon2D> shootHitPolys = new List<Polygon2D>();
             _hull = null;
             Matrix[] xforms = new Matrix[collsionModel.Bones.Count];
             collsionModel.CopyAbsoluteBoneTransformsTo(xforms);
@@ -355,17 +355,17 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                 }
                 else if (mesh.Name.StartsWith("ST_", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    ShootThroughPolys.Add(hull);
+                    shootThroughPolys.Add(hull);
                 }
                 else
                 {
-                    ShootHitPolys.Add(hull);
+                    shootHitPolys.Add(hull);
                 }
             }
 
             //Construct the collsion maps
-            ShootThroughCollsion = new CollsionMap(_hull.BoundingBox, 7, ShootThroughPolys);
-            ShootHitCollsion = new CollsionMap(_hull.BoundingBox, 7, ShootHitPolys);
+            ShootThroughCollsion = new CollsionMap(_hull.BoundingBox, 7, shootThroughPolys);
+            ShootHitCollsion = new CollsionMap(_hull.BoundingBox, 7, shootHitPolys);
         }
 
         #endregion

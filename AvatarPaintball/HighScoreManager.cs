@@ -20,22 +20,22 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
 
         public void UpdateScores(IList<PlayerStats> newScores)
         {
-            List<PlayerStats> Players = new List<PlayerStats>();
-            Players.AddRange(newScores);
+            List<PlayerStats> players = new List<PlayerStats>();
+            players.AddRange(newScores);
 
             AvatarPaintballGame.Instance._player.Stats.DateRecorded = System.DateTime.UtcNow;
-            Players.Add(AvatarPaintballGame.Instance._player.Stats);
+            players.Add(AvatarPaintballGame.Instance._player.Stats);
 
-            Dictionary<string, int> _playerlookup = new Dictionary<string, int>();
+            Dictionary<string, int> playerLookup = new Dictionary<string, int>();
 
             for (int i = 0; i < _scores.Count; i++)
-                _playerlookup[_scores[i].GamerTag] = i;
+                playerLookup[_scores[i].GamerTag] = i;
 
-            for (int i = 0; i < Players.Count; i++)
+            for (int i = 0; i < players.Count; i++)
             {
-                PlayerStats ps = Players[i];
+                PlayerStats ps = players[i];
                 int existingIndex;
-                if (_playerlookup.TryGetValue(ps.GamerTag, out existingIndex))
+                if (playerLookup.TryGetValue(ps.GamerTag, out existingIndex))
                 {
                     if (_scores[existingIndex].DateRecorded < ps.DateRecorded)
                         _scores[existingIndex] = ps;
@@ -44,7 +44,7 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                 else
                 {
                     this._scores.Add(ps);
-                    _playerlookup[ps.GamerTag] = _scores.Count - 1;
+                    playerLookup[ps.GamerTag] = _scores.Count - 1;
                 }
             }
 

@@ -672,13 +672,13 @@ namespace DRANOVAN.XNA.Games.AvatarPaintBall
                 {
                     Vector3 entityWp = nearestEntity.WorldPosition;
                     entityWp.Y = 0;
-                    Vector3 wpXZ_ = WorldPosition;
-                    wpXZ_.Y = 0;
-                    Vector3 forward = entityWp - wpXZ_;
+                    Vector3 wpXZ = WorldPosition;
+                    wpXZ.Y = 0;
+                    Vector3 forward = entityWp - wpXZ;
                     Matrix lookatMat = Matrix.CreateWorld(new Vector3(WorldPosition.X, 0, WorldPosition.Z), forward, Vector3.Up);
                     lookatMat *= this.WorldToLocal;
                     Quaternion lookatRotation;
-                    lookatMat.Decompose(out wp, out lookatRotation, out wpXZ_);
+                    lookatMat.Decompose(out wp, out lookatRotation, out wpXZ);
                     _accuracyIndicator.LocalRotation = lookatRotation * Quaternion.CreateFromAxisAngle(Vector3.Up, (float)-Math.PI / 2);
                 }
                 else
