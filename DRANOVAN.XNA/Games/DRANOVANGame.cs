@@ -38,7 +38,7 @@ namespace DRANOVAN.XNA.Games
         private bool _firstFrameDone;
 
         /// <summary>
-        /// The game being run; actions and particle emitters are handed this one.
+        /// The game being run: actions are ticked with it, and the engine's static code reads it.
         /// </summary>
         internal static DRANOVANGame Current;
 

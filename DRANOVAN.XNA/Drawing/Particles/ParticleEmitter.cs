@@ -205,8 +205,8 @@ namespace DRANOVAN.XNA.Drawing.Particles
                     continue;
                 }
 
-                float age = p.Age / life;
-                float size = MathHelper.Lerp(p.StartSize, p.EndSize, age);
+                float lifeFraction = p.Age / life;
+                float size = MathHelper.Lerp(p.StartSize, p.EndSize, lifeFraction);
                 Vector3 edge = viewport.Project(p.Position + cameraUp * size, projection, view, Matrix.Identity);
                 float pixels = Vector2.Distance(new Vector2(center.X, center.Y), new Vector2(edge.X, edge.Y));
                 float scale = texture.Width > 0 ? pixels / texture.Width : 0;
@@ -214,7 +214,7 @@ namespace DRANOVAN.XNA.Drawing.Particles
                 Color color = new Color((byte)(p.Color.R * tint.R / 255),
                                         (byte)(p.Color.G * tint.G / 255),
                                         (byte)(p.Color.B * tint.B / 255),
-                                        (byte)(p.Color.A * tint.A / 255 * (1 - age)));
+                                        (byte)(p.Color.A * tint.A / 255 * (1 - lifeFraction)));
                 spriteBatch.Draw(texture, new Vector2(center.X, center.Y), null, color, 0, origin, scale, SpriteEffects.None, center.Z);
             }
             spriteBatch.End();

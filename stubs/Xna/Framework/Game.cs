@@ -78,7 +78,7 @@ namespace Microsoft.Xna.Framework
             _gameTime.ElapsedGameTime = FrameTime;
             _gameTime.TotalGameTime += FrameTime;
             GraphicsDevice.FrameNumber = _frame;
-            GraphicsDevice.FrameTime = _gameTime.TotalGameTime;
+            GraphicsDevice.TotalGameTime = _gameTime.TotalGameTime;
             Update(_gameTime);
             Draw(_gameTime);
             GraphicsDevice.Present();

@@ -50,7 +50,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public RenderState RenderState { get; private set; }
         public SamplerStateCollection SamplerStates { get; private set; }
         internal int FrameNumber { get; set; }
-        internal TimeSpan FrameTime { get; set; }
+        internal TimeSpan TotalGameTime { get; set; }
         #endregion
 
         #region Methods
@@ -67,7 +67,7 @@ namespace Microsoft.Xna.Framework.Graphics
             if (!_items.SequenceEqual(_printed))
             {
                 StringBuilder text = new StringBuilder();
-                text.AppendFormat("== frame {0} ({1:00}:{2:00}) ==", FrameNumber, (int)FrameTime.TotalMinutes, FrameTime.Seconds).AppendLine();
+                text.AppendFormat("== frame {0} ({1:00}:{2:00}) ==", FrameNumber, (int)TotalGameTime.TotalMinutes, TotalGameTime.Seconds).AppendLine();
                 foreach (string item in _items)
                 {
                     text.AppendLine(item);
